@@ -1,0 +1,237 @@
+using System;
+using System.IO;
+using Domino;
+using Aspose.Email.Mapi;
+using Aspose.Email.Calendar;
+
+
+namespace NordeLix
+{
+	public partial class NSFUtility
+	{
+		public MapiMessage ToMapiCalendar(NotesDocument Mail)
+		{
+			MapiCalendar mapiCalendar = new MapiCalendar();
+            MapiRecipientCollection mapiRecipientCollection = new MapiRecipientCollection();
+            // If SendTo or CopyTo cannot be read as an array, the remaining recipients are skipped
+            // and conversion goes on.
+            try
+            {
+                foreach (string str in (object[])Mail.GetItemValue("SendTo"))
+                {
+                    try
+                    {
+
+                        if (str != string.Empty)
+                        {
+                            // Example: "CN=Bob/O=Org" becomes "Bob@Org". Empty entries are
+                            // skipped, and a failing entry is dropped without stopping the loop.
+                            mapiRecipientCollection.Add(str.ToString().Replace("CN=", string.Empty).Replace("/O=", "@"), string.Empty, MapiRecipientType.MAPI_TO);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                    }
+                }
+                foreach (string str2 in (object[])Mail.GetItemValue("CopyTo"))
+                {
+                    try
+                    {
+
+                        if (str2 != string.Empty)
+                        {
+                            mapiRecipientCollection.Add(str2.ToString().Replace("CN=", string.Empty).Replace("/O=", "@"), string.Empty, MapiRecipientType.MAPI_CC);
+                        }
+                    }
+                    catch (Exception exception2)
+                    {
+                    }
+                }
+            }
+            catch (Exception exception3)
+            {
+            }
+            string email = Convert.ToString(GetEmail(Mail.GetItemValue("From")));
+            if (email.Contains("CN="))
+            {
+                // Example: "CN=Ann/OU=Sales/O=Org" becomes "Ann@Org". A second OU part would leave
+                // a "/" that the next line turns into "@".
+                email = email.Replace("CN=", string.Empty).Replace("/OU=", string.Empty).Replace("/O=", "@");
+            }
+            email=email.Replace('/','@');
+            string strb = Convert.ToString(GetEmail(Mail.GetItemValue("AppointmentType")));
+            // The appointment type is compared as text "1" to "4". Any other value, including a
+            // missing one, becomes "Tentative".
+            if (strb == Convert.ToString((object)1))
+            {
+                mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "Meeting", DateTime.Now, DateTime.Now);
+            }
+            else if (strb == Convert.ToString((object)2))
+            {
+                mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "AllDayEvent", DateTime.Now, DateTime.Now);
+                mapiCalendar.IsAllDay = true;
+            }
+            else if (strb == Convert.ToString((object)3))
+            {
+                // Only type "3" passes the organizer and the recipient list. The other types do
+                // not pass the collected recipients.
+                mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "Appointment", DateTime.Now, DateTime.Now, email, mapiRecipientCollection);
+            }
+            else if (strb == Convert.ToString((object)4))
+            {
+                mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "WorkingElsewhere", DateTime.Now, DateTime.Now);
+            }
+            else
+            {
+                mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "Tentative", DateTime.Now, DateTime.Now);
+            }
+            bool res = false;
+            // The reminder is set only when the text parses as a boolean true.
+            mapiCalendar.ReminderSet = bool.TryParse(GetEmail(Mail.GetItemValue("Reminderset")), out res) && res == true;
+            if (mapiCalendar.ReminderSet)
+            {
+                try
+                {
+                    // A minutes value that does not parse leaves the file parameter unset too.
+                    mapiCalendar.ReminderDelta = int.Parse(GetEmail(Mail.GetItemValue("ReminderMinutes")));
+                    mapiCalendar.ReminderFileParameter = Convert.ToString(GetEmail(Mail.GetItemValue("ReminderFileName")));
+                }
+                catch (Exception) { }
+            }
+            try
+            {
+                mapiCalendar.Sequence = int.Parse(GetEmail(Mail.GetItemValue("CalendarSequenceNum")));
+            }
+            catch (Exception) { }
+            try
+            {
+                mapiCalendar.Uid = Convert.ToString(GetEmail(Mail.GetItemValue("CalendarUID")));
+            }
+            catch (Exception) { }
+            try
+            {
+            mapiCalendar.Categories = (string[])Mail.GetItemValue("Categories");
+            }
+            catch (Exception) { }
+            try
+            {
+                mapiCalendar.Body = Mail.GetFirstItem("Body").Text;
+            }
+            catch (Exception) { }
+            try
+            {
+                mapiCalendar.Location = Convert.ToString(GetEmail(Mail.GetItemValue("Location")));
+            }
+            catch (Exception) { }
+            try
+            {
+                mapiCalendar.Subject = ConvertRtfToHtml(Mail.GetFirstItem("Subject").Text, "All");           
+            }
+            catch
+            {
+
+            }
+            try
+            {               
+                mapiCalendar.StartDate = Convert.ToDateTime(Mail.GetFirstItem("StartDateTime").Text).ToUniversalTime();
+                                              
+            }
+            catch
+            {
+
+            }
+            try
+            {
+                mapiCalendar.EndDate = Convert.ToDateTime(Mail.GetFirstItem("EndDateTime").Text).ToUniversalTime();
+                // The submit flag is set only when the end date parsed.
+                mapiCalendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_SUBMIT);
+            }
+            catch
+            {
+
+            }
+
+            // Reached only when the StartDateTime text did not parse, so StartDate still holds its
+            // default value. Dates are then read from the item values instead.
+            if (mapiCalendar.StartDate == default(DateTime))
+            {
+                string strC = string.Empty;
+                object[] days = (object[])Mail.GetItemValue("DayOfWeekMask");
+                // The by-occurrence lookup applies only when CalendarDateTime reads as "1".
+                // Otherwise the first dates are used directly.
+                if (Convert.ToString(GetEmail(Mail.GetItemValue("CalendarDateTime"))) == Convert.ToString((object)1))
+                {
+                    foreach (object dd in days)
+                    {
+                        strC += dd.ToString();
+                    }
+                    // Repeating entries share a key made of the subject plus the joined
+                    // DayOfWeekMask values. For example, subject "Standup" with mask values 1 and
+                    // 3 gives "Standup13". The stored count picks which occurrence's dates to use.
+                    if (dayFrequency.Contains(mapiCalendar.Subject + strC))
+                    {
+                        mapiCalendar.StartDate = Convert.ToDateTime(GetValueAt(Mail.GetItemValue("StartDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
+                        mapiCalendar.EndDate = Convert.ToDateTime(GetValueAt(Mail.GetItemValue("EndDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
+                        // Advancing the count makes the next entry with the same key take the
+                        // following occurrence.
+                        dayFrequency[mapiCalendar.Subject + strC] = (int)dayFrequency[mapiCalendar.Subject + strC] + 1;
+                    }
+                    else
+                    {
+                        // The first entry for a key takes the first dates and stores 1, so the
+                        // next matching entry reads index 1.
+                        dayFrequency.Add(mapiCalendar.Subject + strC, 1);
+                        mapiCalendar.StartDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("StartDateTime")));
+                        mapiCalendar.EndDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("EndDateTime")));
+                    }
+                }
+                else
+                {
+                    mapiCalendar.StartDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("StartDateTime")));
+                    mapiCalendar.EndDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("EndDateTime")));
+                }              
+                
+            }
+            if (Mail.HasEmbedded)
+            {
+                foreach (NotesItem item in (object[])Mail.Items)
+                {
+                    if (item.Name.Equals("$FILE"))
+                        {
+                        object[] fileName = (object[])item.Values;
+                        for (int i = 0; i < fileName.Length; i++)
+                        {
+                            // Each attachment is extracted to a temp file, read back as bytes, and
+                            // then deleted, so no copy is left on disk.
+                            string tempAttachmentPath = GetCalendarAttachmentTempPath(Mail.GetAttachment(fileName[i].ToString()).Name);
+                            Mail.GetAttachment(fileName[i].ToString()).ExtractFile(tempAttachmentPath);
+                            mapiCalendar.Attachments.Add(Mail.GetAttachment(fileName[i].ToString()).Name, File.ReadAllBytes(tempAttachmentPath));
+                            File.Delete(tempAttachmentPath);
+                        }
+                    }
+                }
+            }
+            // The calendar is saved as MSG and reloaded as a MapiMessage so the sender address can
+            // be set on the result.
+            MemoryStream meta = new MemoryStream();
+            mapiCalendar.Save(meta, AppointmentSaveFormat.Msg);
+            MapiMessage mOut;
+            mOut = MapiMessage.FromStream(meta);
+            mOut.SenderEmailAddress = email;
+            return mOut;
+		}
+
+		private static string GetCalendarAttachmentTempPath(string attachmentName)
+		{
+			// Only the file name part is kept, so a name holding directory parts still lands
+			// inside the temp folder. Empty, "." and ".." names are replaced by a random GUID
+			// name.
+			string name = Path.GetFileName(attachmentName ?? string.Empty);
+			if (string.IsNullOrEmpty(name) || name == "." || name == "..")
+			{
+				name = Guid.NewGuid().ToString("N");
+			}
+			return Path.Combine(Path.GetTempPath(), name);
+		}
+	}
+}

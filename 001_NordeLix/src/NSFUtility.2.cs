@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Aspose.Email.Mapi;
 using Domino;
@@ -22,10 +23,10 @@ namespace NordeLix
             MailMessage mialMsg = new MailMessage();
             try
             {
-                notesSession.ConvertMime = false;
+                Session.ConvertMime = false;
                 notesMsg.GetFirstItem("Form");
                 string msgFormat = string.Empty;
-                NotesDXLExporter dxlExp = notesSession.CreateDXLExporter();
+                NotesDXLExporter dxlExp = Session.CreateDXLExporter();
                 dxlExp.ConvertNotesbitmapsToGIF = true;
                 dxlExp.OutputDOCTYPE = false;
                 // The export must run while ConvertMime is false, so the Body comes out as Notes
@@ -86,8 +87,7 @@ namespace NordeLix
                 		{
                 			XmlElement embedElem = xmlDoc.CreateElement("image");
                 			// RemoveAll clears both children and attributes of the resources node.
-                			// The attribute collection was captured by reference in ResItem, so
-                			// what it holds after this call depends on how ResItem stores it.
+                			// ResItem keeps its own copies of the attributes, so they outlive it.
                 			resource.rNode.RemoveAll();
 
                 			XmlAttribute contentIDAttr = xmlDoc.CreateAttribute("src");
@@ -183,7 +183,7 @@ namespace NordeLix
                         {
                             // HTML is produced by HtmlFromDxl for every child of each notedata
                             // element and appended in document order.
-                            msgFormat += HtmlFromDxl(data);
+                            msgFormat += ExtractDataAttribute(data);
                         }
                         msgFormat = msgFormat.Replace("<br />", "<br/>");
                     }
@@ -196,9 +196,8 @@ namespace NordeLix
                     //Some more code e clean up
                     msgFormat = msgFormat.Replace("<br></br>", "<br/>");
                     msgFormat=msgFormat.Replace("<td><span ><p></p></span></td>","<td><span ></span></td>");
-                    // Replacing an empty string with an empty string leaves the text unchanged.
-                    // The second replace inserts a break between adjacent paragraphs.
-                    msgFormat=msgFormat.Replace(string.Empty, string.Empty).Replace("</p><p>","</p></br><P>");
+                    // Inserts a break between adjacent paragraphs.
+                    msgFormat=msgFormat.Replace("</p><p>","</p></br><P>");
                     msgFormat = "<BODY>" + msgFormat + "</BODY>";
                 }
                 catch (Exception e)
@@ -262,14 +261,14 @@ namespace NordeLix
                 	}
                 }
 
-                // The DXL namespace string is handed to CorrectString along with the HTML. What
-                // that method does with it is defined elsewhere.
+                // The DXL namespace string is handed to CorrectString along with the HTML, which
+                // drops its declarations from the nodes copied out of the DXL.
                 mialMsg.HtmlBody = CorrectString(msgFormat, "http://www.lotus.com/dxl");
                 #endregion
 
                 #region Bcc
 
-                notesSession.ConvertMime = true;
+                Session.ConvertMime = true;
                 try
                 {
                     string cc = string.Empty;
@@ -435,7 +434,7 @@ namespace NordeLix
 
                     if (notesMsg.GetFirstItem("Subject") != null)
                     {
-                        mialMsg.Subject = this.ConvertString(notesMsg.GetItemValue("Subject"));
+                        mialMsg.Subject = this.DisplayString(notesMsg.GetItemValue("Subject"));
                     }
                     else
                     {
@@ -454,13 +453,13 @@ namespace NordeLix
                     string From = string.Empty;
                     if (notesMsg.GetItemValue("From") != null)
                     {
-                        From = this.ConvertString(notesMsg.GetItemValue("From"));
+                        From = this.DisplayString(notesMsg.GetItemValue("From"));
                         // A canonical From such as "CN=…" is swapped for InetFrom, which is
                         // expected to hold an Internet address. If InetFrom is empty, the From
                         // item's Text is used with CN= stripped.
                         if(From.StartsWith("CN="))
                         {
-                            From = this.ConvertString(notesMsg.GetItemValue("InetFrom"));
+                            From = this.DisplayString(notesMsg.GetItemValue("InetFrom"));
                         }
                     }
                     if (From == string.Empty)
@@ -551,13 +550,13 @@ namespace NordeLix
 
                     try
                     {
-                        mialMsg.Date = Convert.ToDateTime(this.ConvertString(notesMsg.GetItemValue("PostedDate")));
+                        mialMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
                     }
                     catch (System.Exception e)
                     {
                         // DeliveredDate is used only when PostedDate cannot be converted to a
                         // date.
-                        mialMsg.Date = Convert.ToDateTime(this.ConvertString(notesMsg.GetItemValue("DeliveredDate")));
+                        mialMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("DeliveredDate")));
                     }
                 }
                 catch (System.Exception ex)
@@ -569,7 +568,7 @@ namespace NordeLix
                 {
                     // The date is set again from PostedDate. If this fails, the value set inside
                     // the To section stays in place.
-                    mialMsg.Date = Convert.ToDateTime(this.ConvertString(notesMsg.GetItemValue("PostedDate")));
+                    mialMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
                 }
                 catch (System.Exception ex)
                 {
@@ -599,7 +598,7 @@ namespace NordeLix
                                         // name. Two attachments with the same cleaned name
                                         // overwrite the same file, and the files are not deleted
                                         // here.
-                                        fileName = Path.GetTempPath() + cleaSubject(embedObj.Name, "http://www.lotus.com/dxl");
+                                        fileName = Path.GetTempPath() + CorrectString(embedObj.Name, "http://www.lotus.com/dxl");
                                         embedObj.ExtractFile(fileName);
                                         mialMsg.AddAttachment(new Attachment(fileName));
                                     }
@@ -625,17 +624,17 @@ namespace NordeLix
                     }
                     try
                     {
-                        mapiMsg.DeliveryTime = Convert.ToDateTime(this.ConvertString(notesMsg.GetItemValue("PostedDate")));
+                        mapiMsg.DeliveryTime = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
                     }
                     catch (System.Exception e)
                     {
                         // The fallback reads the same PostedDate as the try, so a failure here
                         // escapes to the outer catch and skips ClientSubmitTime.
-                        mapiMsg.DeliveryTime = Convert.ToDateTime(this.ConvertString(notesMsg.GetItemValue("PostedDate")));
+                        mapiMsg.DeliveryTime = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
                     }
                     try
                     {
-                        mapiMsg.ClientSubmitTime = Convert.ToDateTime(this.ConvertString(notesMsg.GetItemValue("PostedDate")));
+                        mapiMsg.ClientSubmitTime = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
                     }
                     catch (System.Exception ex)
                     { }
@@ -648,6 +647,42 @@ namespace NordeLix
                 mialMsg.Dispose();
             }
             return mapiMsg;
+        }
+
+        /// <summary>
+        /// Returns text without the declarations xmlns="ns" that nodes copied out of the DXL carry.
+        /// </summary>
+        private string CorrectString(string text, string ns)
+        {
+            return text.Replace(" xmlns=\"" + ns + "\"", string.Empty);
+        }
+
+        /// <summary>
+        /// Returns text without any xmlns declaration.
+        /// </summary>
+        private string CorrectString(string text)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(text, "\\s+xmlns(:\\w+)?=\"[^\"]*\"", string.Empty);
+        }
+
+        /// <summary>
+        /// Reads the cleaned customdata fragment and gives one ResItem for each gif, jpeg, png or
+        /// bmp element in it, numbered in the order they stand.
+        /// </summary>
+        private List<ResItem> CorrectMethod(string fragment)
+        {
+            List<ResItem> items = new List<ResItem>();
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml("<fragment>" + fragment + "</fragment>");
+            foreach (XmlElement image in doc.DocumentElement.SelectNodes("//*").OfType<XmlElement>())
+            {
+                if (image.Name == "gif" || image.Name == "jpeg" || image.Name == "png" || image.Name == "bmp")
+                {
+                    items.Add(new ResItem(image.Name, items.Count.ToString(), image.InnerText.Trim('\n'), image.ParentNode, image.Attributes));
+                }
+            }
+            return items;
         }
     }
 }

@@ -209,9 +209,9 @@ namespace NordeLix
 
             try
             {
-                // The rich-text Body item goes through ToHtml, and if that fails the contact body
+                // The rich-text Body item goes through DisplayString, and if that fails the contact body
                 // stays empty.
-                contact.Body = ToHtml(Mail.GetItemValue("Body"));
+                contact.Body = DisplayString(Mail.GetItemValue("Body"));
             }
             catch (Exception ex) { }
             try
@@ -485,7 +485,7 @@ namespace NordeLix
 
             try
             {
-                contact.Body = ToHtml(Mail.GetItemValue("Body"));
+                contact.Body = DisplayString(Mail.GetItemValue("Body"));
             }
             catch (Exception ex) { }
             try
@@ -788,6 +788,7 @@ namespace NordeLix
             // The contact is serialised as MSG into memory, and the MapiMessage is then built from
             // that stream.
             contact.Save(outputStream1, ContactSaveFormat.Msg);
+            outputStream1.Position = 0;
             return MapiMessage.FromStream(outputStream1);
         }
 

@@ -33,7 +33,7 @@ namespace NordeLix
             catch (Exception ex) { }
 
 
-            string from = GetFirstValue(Mail.GetItemValue("SendTo"));
+            string from = DisplayString(Mail.GetItemValue("SendTo"));
             if (from.Contains("CN="))
             {
                 from = from.Replace("CN=", string.Empty).Replace("O=Lincoln", string.Empty).Replace("/", " ");
@@ -41,7 +41,7 @@ namespace NordeLix
             // After the name parts are stripped, any remaining slash becomes an at sign.
             from = from.Replace('/', '@');
 
-            string type = GetFirstValue(Mail.GetItemValue("AppointmentType"));
+            string type = DisplayString(Mail.GetItemValue("AppointmentType"));
 
             // AppointmentType picks the item kind; only type 3 passes the organizer and attendee
             // list, and any value not listed becomes an anchor item.
@@ -71,29 +71,29 @@ namespace NordeLix
             bool reminderSet = false;
 
             // A missing or non-boolean value leaves the reminder off.
-            calendar.ReminderSet = bool.TryParse(GetFirstValue(Mail.GetItemValue("Reminderset")), out reminderSet) && reminderSet;
+            calendar.ReminderSet = bool.TryParse(DisplayString(Mail.GetItemValue("Reminderset")), out reminderSet) && reminderSet;
 
             if (calendar.ReminderSet)
             {
                 try
                 {
-                    calendar.ReminderDelta = int.Parse(GetFirstValue(Mail.GetItemValue("ReminderMinutes")));
-                    calendar.ReminderFileParameter = GetFirstValue(Mail.GetItemValue("ReminderSoundFile"));
+                    calendar.ReminderDelta = int.Parse(DisplayString(Mail.GetItemValue("ReminderMinutes")));
+                    calendar.ReminderFileParameter = DisplayString(Mail.GetItemValue("ReminderSoundFile"));
                 }
                 catch (Exception ex) { }
             }
 
-            try { calendar.Sequence = int.Parse(GetFirstValue(Mail.GetItemValue("Appointmentsequencenum"))); }
+            try { calendar.Sequence = int.Parse(DisplayString(Mail.GetItemValue("Appointmentsequencenum"))); }
             catch (Exception ex) { }
-            try { calendar.Uid = GetFirstValue(Mail.GetItemValue("UID")); }
+            try { calendar.Uid = DisplayString(Mail.GetItemValue("UID")); }
             catch (Exception ex) { }
             try { calendar.Categories = (string[])Mail.GetItemValue("Categories"); }
             catch (Exception ex) { }
             try { calendar.Body = Mail.GetFirstItem("Body").Text; }
             catch (Exception ex) { }
-            try { calendar.Location = GetFirstValue(Mail.GetItemValue("Location")); }
+            try { calendar.Location = DisplayString(Mail.GetItemValue("Location")); }
             catch (Exception ex) { }
-            try { calendar.Subject = ND(Mail.GetFirstItem("Subject").Text, "\\-"); }
+            try { calendar.Subject = CorrectString(Mail.GetFirstItem("Subject").Text, "\\-"); }
             catch (Exception ex) { }
             // Times are converted to UTC; if parsing fails, StartDate stays at its default value,
             // which the check below tests.
@@ -111,7 +111,7 @@ namespace NordeLix
 
                 Array dates = (Array)Mail.GetItemValue("EnteredDates");
 
-                if (GetFirstValue(Mail.GetItemValue("AllDayEvent")) == "0")
+                if (DisplayString(Mail.GetItemValue("AllDayEvent")) == "0")
                 {
                     foreach (object o in dates) { intiallist += o.ToString(); }
                     if (recipientList.Contains(calendar.Subject + intiallist))
@@ -119,8 +119,8 @@ namespace NordeLix
                         // The stored count picks which repeat instance to use: the first copy uses
                         // element 0 and stores 1, so the second copy reads element 1, the third
                         // element 2, and so on.
-                        calendar.StartDate = Convert.ToDateTime(GetValueAt(Mail.GetItemValue("StartDateTime"), (int)recipientList[calendar.Subject + intiallist]));
-                        calendar.EndDate = Convert.ToDateTime(GetValueAt(Mail.GetItemValue("EndDateTime"), (int)recipientList[calendar.Subject + intiallist]));
+                        calendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)recipientList[calendar.Subject + intiallist]));
+                        calendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)recipientList[calendar.Subject + intiallist]));
                         // Advance the count only after both dates were read, so the next document
                         // with the same subject and dates takes the following instance.
                         recipientList[calendar.Subject + intiallist] = (int)recipientList[calendar.Subject + intiallist] + 1;
@@ -130,14 +130,14 @@ namespace NordeLix
                         // First time this subject and date list is seen: take the first instance
                         // and start the count at 1.
                         recipientList.Add(calendar.Subject + intiallist, 1);
-                        calendar.StartDate = Convert.ToDateTime(GetFirstValue(Mail.GetItemValue("StartDateTime")));
-                        calendar.EndDate = Convert.ToDateTime(GetFirstValue(Mail.GetItemValue("EndDateTime")));
+                        calendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
+                        calendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
                     }
                 }
                 else
                 {
-                    calendar.StartDate = Convert.ToDateTime(GetFirstValue(Mail.GetItemValue("StartDateTime")));
-                    calendar.EndDate = Convert.ToDateTime(GetFirstValue(Mail.GetItemValue("EndDateTime")));
+                    calendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
+                    calendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
                 }
               
             }

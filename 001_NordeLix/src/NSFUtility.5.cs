@@ -51,7 +51,7 @@ namespace NordeLix
             catch (Exception exception3)
             {
             }
-            string email = Convert.ToString(GetEmail(Mail.GetItemValue("From")));
+            string email = Convert.ToString(DisplayString(Mail.GetItemValue("From")));
             if (email.Contains("CN="))
             {
                 // Example: "CN=Ann/OU=Sales/O=Org" becomes "Ann@Org". A second OU part would leave
@@ -59,7 +59,7 @@ namespace NordeLix
                 email = email.Replace("CN=", string.Empty).Replace("/OU=", string.Empty).Replace("/O=", "@");
             }
             email=email.Replace('/','@');
-            string strb = Convert.ToString(GetEmail(Mail.GetItemValue("AppointmentType")));
+            string strb = Convert.ToString(DisplayString(Mail.GetItemValue("AppointmentType")));
             // The appointment type is compared as text "1" to "4". Any other value, including a
             // missing one, becomes "Tentative".
             if (strb == Convert.ToString((object)1))
@@ -87,25 +87,25 @@ namespace NordeLix
             }
             bool res = false;
             // The reminder is set only when the text parses as a boolean true.
-            mapiCalendar.ReminderSet = bool.TryParse(GetEmail(Mail.GetItemValue("Reminderset")), out res) && res == true;
+            mapiCalendar.ReminderSet = bool.TryParse(DisplayString(Mail.GetItemValue("Reminderset")), out res) && res == true;
             if (mapiCalendar.ReminderSet)
             {
                 try
                 {
                     // A minutes value that does not parse leaves the file parameter unset too.
-                    mapiCalendar.ReminderDelta = int.Parse(GetEmail(Mail.GetItemValue("ReminderMinutes")));
-                    mapiCalendar.ReminderFileParameter = Convert.ToString(GetEmail(Mail.GetItemValue("ReminderFileName")));
+                    mapiCalendar.ReminderDelta = int.Parse(DisplayString(Mail.GetItemValue("ReminderMinutes")));
+                    mapiCalendar.ReminderFileParameter = Convert.ToString(DisplayString(Mail.GetItemValue("ReminderFileName")));
                 }
                 catch (Exception) { }
             }
             try
             {
-                mapiCalendar.Sequence = int.Parse(GetEmail(Mail.GetItemValue("CalendarSequenceNum")));
+                mapiCalendar.Sequence = int.Parse(DisplayString(Mail.GetItemValue("CalendarSequenceNum")));
             }
             catch (Exception) { }
             try
             {
-                mapiCalendar.Uid = Convert.ToString(GetEmail(Mail.GetItemValue("CalendarUID")));
+                mapiCalendar.Uid = Convert.ToString(DisplayString(Mail.GetItemValue("CalendarUID")));
             }
             catch (Exception) { }
             try
@@ -120,12 +120,12 @@ namespace NordeLix
             catch (Exception) { }
             try
             {
-                mapiCalendar.Location = Convert.ToString(GetEmail(Mail.GetItemValue("Location")));
+                mapiCalendar.Location = Convert.ToString(DisplayString(Mail.GetItemValue("Location")));
             }
             catch (Exception) { }
             try
             {
-                mapiCalendar.Subject = ConvertRtfToHtml(Mail.GetFirstItem("Subject").Text, "All");           
+                mapiCalendar.Subject = CorrectString(Mail.GetFirstItem("Subject").Text, "All");           
             }
             catch
             {
@@ -159,7 +159,7 @@ namespace NordeLix
                 object[] days = (object[])Mail.GetItemValue("DayOfWeekMask");
                 // The by-occurrence lookup applies only when CalendarDateTime reads as "1".
                 // Otherwise the first dates are used directly.
-                if (Convert.ToString(GetEmail(Mail.GetItemValue("CalendarDateTime"))) == Convert.ToString((object)1))
+                if (Convert.ToString(DisplayString(Mail.GetItemValue("CalendarDateTime"))) == Convert.ToString((object)1))
                 {
                     foreach (object dd in days)
                     {
@@ -170,8 +170,8 @@ namespace NordeLix
                     // 3 gives "Standup13". The stored count picks which occurrence's dates to use.
                     if (dayFrequency.Contains(mapiCalendar.Subject + strC))
                     {
-                        mapiCalendar.StartDate = Convert.ToDateTime(GetValueAt(Mail.GetItemValue("StartDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
-                        mapiCalendar.EndDate = Convert.ToDateTime(GetValueAt(Mail.GetItemValue("EndDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
+                        mapiCalendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
+                        mapiCalendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
                         // Advancing the count makes the next entry with the same key take the
                         // following occurrence.
                         dayFrequency[mapiCalendar.Subject + strC] = (int)dayFrequency[mapiCalendar.Subject + strC] + 1;
@@ -181,14 +181,14 @@ namespace NordeLix
                         // The first entry for a key takes the first dates and stores 1, so the
                         // next matching entry reads index 1.
                         dayFrequency.Add(mapiCalendar.Subject + strC, 1);
-                        mapiCalendar.StartDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("StartDateTime")));
-                        mapiCalendar.EndDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("EndDateTime")));
+                        mapiCalendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
+                        mapiCalendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
                     }
                 }
                 else
                 {
-                    mapiCalendar.StartDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("StartDateTime")));
-                    mapiCalendar.EndDate = Convert.ToDateTime(GetEmail(Mail.GetItemValue("EndDateTime")));
+                    mapiCalendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
+                    mapiCalendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
                 }              
                 
             }
@@ -215,6 +215,7 @@ namespace NordeLix
             // be set on the result.
             MemoryStream meta = new MemoryStream();
             mapiCalendar.Save(meta, AppointmentSaveFormat.Msg);
+            meta.Position = 0;
             MapiMessage mOut;
             mOut = MapiMessage.FromStream(meta);
             mOut.SenderEmailAddress = email;

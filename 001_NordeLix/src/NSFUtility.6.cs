@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using Aspose.Email.Exchange;
-using Aspose.Email.Mail;
 using Aspose.Email.Mapi;
 using Domino;
 
@@ -25,12 +23,12 @@ namespace NordeLix
             }
             try
             {
-                mapicalendar.Location = this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 23, 121, 4, 112, 59, 160, 233, 89, 67, 170, 180, 115, 105, 136, 108, 16, 243, 56, 243 }, new byte[] { 102, 14, 88, 30, 74, 216, 192 })));
+                mapicalendar.Location = this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 23, 121, 4, 112, 59, 160, 233, 89, 67, 170, 180, 115, 105, 136, 108, 16, 243, 56, 243 }, new byte[] { 102, 14, 88, 30, 74, 216, 192 })));
             }
             catch (Exception) { }
             try
             {
-                mapicalendar.Subject = this.GetProperData(Mail.GetFirstItem(StringDecryptor.ENCRYPT(new byte[] { 46, 21, 106, 244, 222, 212, 221, 190, 193, 202, 235, 228, 242, 215, 205, 131 }, new byte[] { 189, 114, 57 })).Text, StringDecryptor.ENCRYPT(new byte[] { 140, 83, 52, 136, 169, 149, 160, 146, 164, 177, 208, 223, 211, 214, 174, 134 }, new byte[] { 207, 52, 84, 243, 154, 185, 175 }));
+                mapicalendar.Subject = this.CorrectString(Mail.GetFirstItem(StringDecryptor.ENCRYPT(new byte[] { 46, 21, 106, 244, 222, 212, 221, 190, 193, 202, 235, 228, 242, 215, 205, 131 }, new byte[] { 189, 114, 57 })).Text, StringDecryptor.ENCRYPT(new byte[] { 140, 83, 52, 136, 169, 149, 160, 146, 164, 177, 208, 223, 211, 214, 174, 134 }, new byte[] { 207, 52, 84, 243, 154, 185, 175 }));
             }
             catch (Exception)
             {
@@ -61,7 +59,7 @@ namespace NordeLix
             {
                 string list = string.Empty;
                 object[] values = (object[])Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 179, 213, 159, 214, 121, 30, 9, 78, 116, 49, 9, 7, 52, 70, 102, 40, 54, 2, 111, 129, 95, 168, 123, 252, 158, 252, 139, 205, 163, 116, 77, 207, 185, 226 }, new byte[] { 208, 189, 234, 187, 22, 127, 117, 32, 20, 67, 97, 101, 80, 46 }));
-                if ((string)this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 68, 229, 113, 8, 136, 72, 170, 20, 181, 45, 50, 23, 110, 131, 190 }, new byte[] { 205, 91, 254, 216, 222, 213, 188 }))) == StringDecryptor.ENCRYPT(new byte[] { 158, 94, 48, 41, 76, 34, 185, 110, 229, 139, 75, 127, 139, 4, 191, 208 }, new byte[] { 55, 40, 83, 12, 32, 82, 107, 140 }))
+                if ((string)this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 68, 229, 113, 8, 136, 72, 170, 20, 181, 45, 50, 23, 110, 131, 190 }, new byte[] { 205, 91, 254, 216, 222, 213, 188 }))) == StringDecryptor.ENCRYPT(new byte[] { 158, 94, 48, 41, 76, 34, 185, 110, 229, 139, 75, 127, 139, 4, 191, 208 }, new byte[] { 55, 40, 83, 12, 32, 82, 107, 140 }))
                 {
                     // The key is the subject plus every value of the list item joined without
                     // separators, so documents with the same subject and the same list share one
@@ -72,8 +70,8 @@ namespace NordeLix
                     // given key reads index 1, and the third reads index 2.
                     if (body.Contains(mapicalendar.Subject + list))
                     {
-                        mapicalendar.StartDate = Convert.ToDateTime(this.GetValueAt(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 })), (int)body[mapicalendar.Subject + list]));
-                        mapicalendar.EndDate = Convert.ToDateTime(this.GetValueAt(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 })), (int)body[mapicalendar.Subject + list]));
+                        mapicalendar.StartDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 })), (int)body[mapicalendar.Subject + list]));
+                        mapicalendar.EndDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 })), (int)body[mapicalendar.Subject + list]));
 
                         // Increment only after both dates are read, so the index used above
                         // matches the number of earlier documents with this key.
@@ -84,28 +82,28 @@ namespace NordeLix
                         // The first document with a key stores 1, so the next one reads index 1,
                         // and this one takes the value as a whole string.
                         body.Add(mapicalendar.Subject + list, 1);
-                        mapicalendar.StartDate = Convert.ToDateTime(this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
-                        mapicalendar.EndDate = Convert.ToDateTime(this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
+                        mapicalendar.StartDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
+                        mapicalendar.EndDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
                     }
                 }
                 else
                 {
-                    mapicalendar.StartDate = Convert.ToDateTime(this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
-                    mapicalendar.EndDate = Convert.ToDateTime(this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
+                    mapicalendar.StartDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
+                    mapicalendar.EndDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
                 }
             }
             // ReminderSet is true only when the value parses as a boolean and that boolean is
             // true. Anything unparsable counts as no reminder.
             bool reminder = false;
-            mapicalendar.ReminderSet = bool.TryParse(this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 13, 13, 117, 175, 34, 183, 223, 255, 203, 107, 15, 243, 70, 112, 128 }, new byte[] { 204, 71, 122, 16 }))), out reminder) && reminder;
+            mapicalendar.ReminderSet = bool.TryParse(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 13, 13, 117, 175, 34, 183, 223, 255, 203, 107, 15, 243, 70, 112, 128 }, new byte[] { 204, 71, 122, 16 }))), out reminder) && reminder;
             if (mapicalendar.ReminderSet)
             {
                 // Delta and file parameter share one try, so a failed delta parse also leaves the
                 // file parameter unset.
                 try
                 {
-                    mapicalendar.ReminderDelta = int.Parse(this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 16, 68, 93, 103, 199, 132, 231, 109, 61, 79, 62, 151, 223, 108, 151, 112, 133, 163, 119, 254 }, new byte[] { 76, 37, 56, 30, 179, 224, 187, 26 }))));
-                    mapicalendar.ReminderFileParameter = this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 62, 202, 166, 70, 153, 226, 254, 141, 114, 80, 227, 135, 125, 238, 30, 229, 212, 25, 36, 81 }, new byte[] { 79, 163, 206, 50 })));
+                    mapicalendar.ReminderDelta = int.Parse(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 16, 68, 93, 103, 199, 132, 231, 109, 61, 79, 62, 151, 223, 108, 151, 112, 133, 163, 119, 254 }, new byte[] { 76, 37, 56, 30, 179, 224, 187, 26 }))));
+                    mapicalendar.ReminderFileParameter = this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 62, 202, 166, 70, 153, 226, 254, 141, 114, 80, 227, 135, 125, 238, 30, 229, 212, 25, 36, 81 }, new byte[] { 79, 163, 206, 50 })));
                 }
                 catch (Exception)
                 {
@@ -113,7 +111,7 @@ namespace NordeLix
             }
             try
             {
-                mapicalendar.Sequence = int.Parse(this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 42, 68, 11, 162, 150, 214, 88, 15, 150, 168, 126, 128 }, new byte[] { 69, 37, 100, 208, 229, 135, 41, 98 }))));
+                mapicalendar.Sequence = int.Parse(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 42, 68, 11, 162, 150, 214, 88, 15, 150, 168, 126, 128 }, new byte[] { 69, 37, 100, 208, 229, 135, 41, 98 }))));
             }
             catch (Exception)
             {
@@ -121,14 +119,14 @@ namespace NordeLix
             }
             try
             {
-                mapicalendar.Uid = this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 176, 129, 190, 11, 206, 113, 160, 14, 143, 163, 49, 237, 13, 167, 9 }, new byte[] { 197, 242, 202, 110, 162, 18, 200, 102 })));
+                mapicalendar.Uid = this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 176, 129, 190, 11, 206, 113, 160, 14, 143, 163, 49, 237, 13, 167, 9 }, new byte[] { 197, 242, 202, 110, 162, 18, 200, 102 })));
             }
             catch (Exception)
             {
 
             }
             string SenderName = string.Empty;
-            string ConvattedString = this.NordeLix_NSFUtility_ConvartToString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 81, 155, 15, 32, 184, 47, 177, 84, 81, 114, 181, 135, 200, 111, 230, 177, 88, 6, 210, 215, 206, 53, 194 }, new byte[] { 226, 53, 171, 85, 129, 67, 255, 94, 57 })));
+            string ConvattedString = this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 81, 155, 15, 32, 184, 47, 177, 84, 81, 114, 181, 135, 200, 111, 230, 177, 88, 6, 210, 215, 206, 53, 194 }, new byte[] { 226, 53, 171, 85, 129, 67, 255, 94, 57 })));
             // The cleanup replacements run only when the first marker is present. Otherwise the
             // value is appended to the subject unchanged.
             if (ConvattedString.Contains(StringDecryptor.ENCRYPT(new byte[] { 70, 253 }, new byte[] { 248, 213, 242 })))

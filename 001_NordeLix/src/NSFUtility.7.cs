@@ -46,7 +46,7 @@ namespace NordeLix
             }
             if (tmpitem.Name == "Categories")
             {
-              Note.Categories[1] = DisplayString(tmpitem.Text);
+              Note.Categories = new string[] { tmpitem.Text };
             }
 
           }
@@ -101,7 +101,7 @@ namespace NordeLix
                 }
                 if (tmpitem.Name == "Categories")
                 {
-                  Note.Categories[1] = DisplayString(tmpitem.Text);
+                  Note.Categories = new string[] { tmpitem.Text };
                 }
 
             }
@@ -166,7 +166,7 @@ namespace NordeLix
 						}
 						if (tmpitem.Name == "Categories")
 						{
-							tasks.Categories[0] = tmpitem.Text;
+							tasks.Categories = new string[] { tmpitem.Text };
 						}
             if (tmpitem.Name == "DateCompleted")
             {
@@ -227,7 +227,7 @@ namespace NordeLix
                 }
                 if (tmpitem.Name == "Categories")
                 {
-                    tasks.Categories[0] = tmpitem.Text;
+                    tasks.Categories = new string[] { tmpitem.Text };
                 }
                 if (tmpitem.Name == "DateCompleted")
                 {
@@ -297,7 +297,7 @@ namespace NordeLix
             }
             if (tmpitem.Name == "Categories")
             {
-              tasks.Categories[0] = tmpitem.Text;
+              tasks.Categories = new string[] { tmpitem.Text };
             }
             // The submit flag is set only when the document has a "DateCompleted" item.
             if (tmpitem.Name == "DateCompleted")
@@ -336,7 +336,7 @@ namespace NordeLix
 					ExchangeTask etask = eTask;
 					foreach (MapiAttachment attachment in tasks.Attachments)
 					{
-						etask.Attachments.Add(Aspose.Email.Attachment.CreateAttachmentFromString(attachment.Content.ToString(), attachment.DisplayName));
+						etask.Attachments.Add(new Aspose.Email.Attachment(new MemoryStream(attachment.Content), attachment.DisplayName));
 					}
 					return etask;
 				}

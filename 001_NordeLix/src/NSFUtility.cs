@@ -13,6 +13,10 @@ namespace NordeLix
         {
         private NotesSession Session;
         private Hashtable htHeaders = new Hashtable();
+        // Repeat-occurrence counters of the calendar conversions, keyed by subject and dates.
+        private Hashtable recipientList = new Hashtable();
+        private Hashtable dayFrequency = new Hashtable();
+        private Hashtable body = new Hashtable();
         /// <summary>
         /// Each character here pairs by position with the entry at the same index in replace_with,
         /// so both arrays must keep the same length and order.
@@ -235,7 +239,7 @@ namespace NordeLix
                     {
                     // Documents with no ($BODY) MIME entity take a separate path that builds the
                     // message from the document's items.
-                    return GetItemsAsHeaders(Mail);
+                    return ConvertNotesMessage(Mail);
                     }
                 while (child != null)
                     {

@@ -40,6 +40,7 @@ namespace PrineRex
         private bool CreateLogs;
         public string LogFilePath { get; set; }
         NotesSession Session;
+        private NSFUtility NSF;
 
         //Array that contains the chars replaced in filenames
         char[] ic = { '\\', '/', ':', '*', '?', (char)34, '<', '>', '|', '^', '`', '~', '?', (char)9, (char)10 };
@@ -225,7 +226,7 @@ namespace PrineRex
 
                         IsNodeSelected(Node);
                         if (IsNodesSelected)
-                            ExportMsg(Node, rootFolder);
+                            ExportByFormat(Node, rootFolder);
                     }
                 }
             }
@@ -237,7 +238,7 @@ namespace PrineRex
                     string allitemFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Root.Text);
                     Directory.CreateDirectory(allitemFolder);
                     foreach (TreeNode Node in Root.Nodes)
-                        ExportMsg(Node, allitemFolder);
+                        ExportByFormat(Node, allitemFolder);
                 }
             }
             try
@@ -597,6 +598,16 @@ namespace PrineRex
                 using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
                     logwriter.WriteLine(DateTime.Now.ToString() + ":: File Path : " + serachinfo.File + ", Folder : "
                         + folderName + ", Items: Exported Successfuly = " + folderitemscount.ToString() + ", Failed = " + failedcount.ToString());
+            }
+        }
+        private void ExportByFormat(TreeNode Node, string path)
+        {
+            switch (Format)
+            {
+                case "eml": ExportEml(Node, path); break;
+                case "rtf": ExportRtf(Node, path); break;
+                case "mhtml": ExportMhtml(Node, path); break;
+                default: ExportMsg(Node, path); break;
             }
         }
         private void ExportMsg(TreeNode Node, string path)

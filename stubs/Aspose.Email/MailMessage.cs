@@ -12,10 +12,10 @@ namespace Aspose.Email
 {
     public class MailMessage : IDisposable
     {
-        internal readonly List<MailboxAddress> ToList = new List<MailboxAddress>();
-        internal readonly List<MailboxAddress> CCList = new List<MailboxAddress>();
-        internal readonly List<MailboxAddress> BccList = new List<MailboxAddress>();
-        internal MailboxAddress FromAddress;
+        internal readonly List<AddressEntry> ToList = new List<AddressEntry>();
+        internal readonly List<AddressEntry> CCList = new List<AddressEntry>();
+        internal readonly List<AddressEntry> BccList = new List<AddressEntry>();
+        internal AddressEntry FromAddress;
 
         public string Subject { get; set; }
 
@@ -65,10 +65,10 @@ namespace Aspose.Email
             MimeMessage mime = MimeMessage.Load(stream);
             MailMessage msg = new MailMessage();
             msg.Subject = mime.Subject;
-            msg.FromAddress = mime.From.Mailboxes.FirstOrDefault();
-            msg.ToList.AddRange(mime.To.Mailboxes);
-            msg.CCList.AddRange(mime.Cc.Mailboxes);
-            msg.BccList.AddRange(mime.Bcc.Mailboxes);
+            msg.FromAddress = mime.From.Mailboxes.Select(m => new AddressEntry(m.Name, m.Address)).FirstOrDefault();
+            msg.ToList.AddRange(mime.To.Mailboxes.Select(m => new AddressEntry(m.Name, m.Address)));
+            msg.CCList.AddRange(mime.Cc.Mailboxes.Select(m => new AddressEntry(m.Name, m.Address)));
+            msg.BccList.AddRange(mime.Bcc.Mailboxes.Select(m => new AddressEntry(m.Name, m.Address)));
             msg.Date = mime.Date.DateTime;
             msg.Body = mime.TextBody;
             msg.HtmlBody = mime.HtmlBody;
@@ -160,27 +160,52 @@ namespace Aspose.Email
         }
     }
 
+    /// <summary>A name and an address; the address may be a Notes name that is no valid address.</summary>
+    internal sealed class AddressEntry
+    {
+        internal readonly string Name;
+        internal readonly string Address;
+
+        internal AddressEntry(string name, string address)
+        {
+            Name = name ?? string.Empty;
+            Address = address ?? string.Empty;
+        }
+
+        /// <summary>The entry as header text: a valid address formatted, any other kept as it stands.</summary>
+        public override string ToString()
+        {
+            MailboxAddress mailbox;
+            if (!MailboxAddress.TryParse(Address, out mailbox))
+            {
+                return Address;
+            }
+            mailbox.Name = Name == Address ? string.Empty : Name;
+            return mailbox.ToString();
+        }
+    }
+
     /// <summary>Address lists as the project writes them: comma-separated, Notes names kept.</summary>
     internal static class Addresses
     {
-        internal static IEnumerable<MailboxAddress> Parse(string list)
+        internal static IEnumerable<AddressEntry> Parse(string list)
         {
             foreach (string entry in (list ?? string.Empty).Split(',').Select(e => e.Trim()).Where(e => e.Length > 0))
             {
                 MailboxAddress address;
-                yield return MailboxAddress.TryParse(entry, out address) ? address : new MailboxAddress(entry, entry);
+                yield return MailboxAddress.TryParse(entry, out address) ? new AddressEntry(address.Name, address.Address) : new AddressEntry(string.Empty, entry);
             }
         }
 
-        internal static void Set(List<MailboxAddress> target, string list)
+        internal static void Set(List<AddressEntry> target, string list)
         {
             target.Clear();
             target.AddRange(Parse(list));
         }
 
-        internal static string Join(List<MailboxAddress> list)
+        internal static string Join(IEnumerable<AddressEntry> list)
         {
-            return string.Join(",", list.Select(a => a.Name == a.Address ? a.Address : a.ToString()));
+            return string.Join(", ", list);
         }
     }
 }

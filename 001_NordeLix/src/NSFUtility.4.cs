@@ -96,7 +96,8 @@ namespace NordeLix
             try { calendar.Subject = CorrectString(Mail.GetFirstItem("Subject").Text, "\\-"); }
             catch (Exception ex) { }
             // Times are converted to UTC; if parsing fails, StartDate stays at its default value,
-            // which the check below tests.
+            // which the check below tests. The constructors above set it to now, so it is cleared.
+            calendar.StartDate = default(DateTime);
             try { calendar.StartDate = Convert.ToDateTime(Mail.GetFirstItem("StartDateTime").Text).ToUniversalTime(); }
             catch (Exception ex) { }
             try { calendar.EndDate = Convert.ToDateTime(Mail.GetFirstItem("EndDateTime").Text).ToUniversalTime(); calendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD); }

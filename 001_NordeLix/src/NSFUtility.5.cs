@@ -131,6 +131,9 @@ namespace NordeLix
             {
 
             }
+            // The constructors above set the start to now; it is cleared so that a start that does
+            // not parse leaves the default value that the check below tests.
+            mapiCalendar.StartDate = default(DateTime);
             try
             {               
                 mapiCalendar.StartDate = Convert.ToDateTime(Mail.GetFirstItem("StartDateTime").Text).ToUniversalTime();

@@ -153,7 +153,7 @@ namespace Aspose.Email.Mapi
             if (!string.IsNullOrEmpty(ElectronicAddresses.Email3.EmailAddress)) item.Email3 = new MsgKit.Address(ElectronicAddresses.Email3.EmailAddress, ElectronicAddresses.Email3.EmailAddress, MsgKit.Enums.AddressType.Smtp);
             if (Events.Birthday != default(DateTime)) item.BirthDay = Events.Birthday;
             if (Events.WeddingAnniversary != default(DateTime)) item.WeddingAnniversary = Events.WeddingAnniversary;
-            MsgWriter.Save(item, Body, null, Attachments, stream);
+            MsgWriter.Save(item, Body, Attachments, stream);
         }
 
         internal static MapiContact Read(MsgStorage.Message msg, MapiMessage m)

@@ -98,7 +98,7 @@ namespace Aspose.Email.Mapi
             item.AddProperty(MsgKit.NamedPropertyTags.PidLidReminderDelta, ReminderDelta);
             item.AddProperty(MsgKit.NamedPropertyTags.PidLidAppointmentSequence, Sequence);
             if (!string.IsNullOrEmpty(ReminderFileParameter)) item.AddProperty(MsgKit.NamedPropertyTags.PidLidReminderFileParameter, ReminderFileParameter);
-            MsgWriter.Save(item, Body, Categories, Attachments, stream);
+            MsgWriter.Save(item, Body, Attachments, stream);
         }
 
         public void Save(string path, AppointmentSaveFormat format)
@@ -131,7 +131,7 @@ namespace Aspose.Email.Mapi
         public void Save(Stream stream, NoteSaveFormat format)
         {
             MsgKit.Email item = new MsgKit.Email(new MsgKit.Sender(string.Empty, string.Empty), Subject ?? string.Empty);
-            MsgWriter.Save(item, Body, Categories, Attachments, stream, "IPM.StickyNote", CreationDate == default(DateTime) ? (DateTime?)null : CreationDate);
+            MsgWriter.Save(item, Body, Attachments, stream, "IPM.StickyNote", CreationDate == default(DateTime) ? (DateTime?)null : CreationDate);
         }
     }
 
@@ -159,7 +159,7 @@ namespace Aspose.Email.Mapi
             if (DueDate != default(DateTime)) item.DueDate = DueDate;
             item.Status = (MsgKit.Enums.TaskStatus)(int)Status;
             if (DateCompleted != default(DateTime)) item.AddProperty(MsgKit.NamedPropertyTags.PidLidTaskDateCompleted, DateCompleted);
-            MsgWriter.Save(item, Body, Categories, Attachments, stream);
+            MsgWriter.Save(item, Body, Attachments, stream);
         }
 
         internal static MapiTask Read(MsgStorage.Message msg, MapiMessage m, string[] categories)

@@ -12,31 +12,32 @@ namespace Aspose.Email
     internal static class MsgWriter
     {
         /// <summary>
-        /// Writes the item with its body, categories and attachments. MsgKit has no class of its
-        /// own for some kinds (a sticky note) and sets the creation time itself, so these two
+        /// Writes the item with its body and attachments. The categories are left out: MsgKit
+        /// writes a multi-valued property in a form that breaks the file. MsgKit has no class of
+        /// its own for some kinds (a sticky note) and sets the creation time itself, so these two
         /// properties are written into the saved compound file afterwards when given.
         /// </summary>
-        internal static void Save(MsgKit.Email item, string body, string[] categories, MapiAttachmentCollection attachments, Stream stream, string messageClass = null, DateTime? created = null)
+        internal static void Save(MsgKit.Email item, string body, MapiAttachmentCollection attachments, Stream stream, string messageClass = null, DateTime? created = null)
         {
             item.BodyText = body;
-            if (categories != null && categories.Length > 0)
-            {
-                item.AddProperty(NamedPropertyTags.PidNameKeywords, categories);
-            }
             attachments.AddTo(item);
             MemoryStream msg = new MemoryStream();
-            item.Save(msg);
+            // Each kind hides Email.Save with a Save of its own that writes its class.
+            if (item is MsgKit.Task) ((MsgKit.Task)item).Save(msg);
+            else if (item is MsgKit.Appointment) ((MsgKit.Appointment)item).Save(msg);
+            else if (item is MsgKit.Contact) ((MsgKit.Contact)item).Save(msg);
+            else item.Save(msg);
             item.Dispose();
             if (messageClass != null || created.HasValue)
             {
                 using (RootStorage root = RootStorage.Open(msg, StorageModeFlags.LeaveOpen))
                 {
-                    byte[] props;
+                    MemoryStream read = new MemoryStream();
                     using (CfbStream s = root.OpenStream("__properties_version1.0"))
                     {
-                        props = new byte[s.Length];
-                        s.Read(props, 0, props.Length);
+                        s.CopyTo(read);
                     }
+                    byte[] props = read.ToArray();
                     for (int i = 32; i + 16 <= props.Length; i += 16)
                     {
                         uint tag = BitConverter.ToUInt32(props, i);

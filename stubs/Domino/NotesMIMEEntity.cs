@@ -71,7 +71,7 @@ namespace Domino
             get { return boundary != null ? Preamble : body; }
         }
 
-        public string Preamble { get; private set; }
+        public string Preamble { get; private set; } = string.Empty;
 
         public MIME_ENCODING Encoding
         {
@@ -157,17 +157,18 @@ namespace Domino
             List<string> part = null;
             foreach (string line in body.Split(new[] { "\r\n" }, StringSplitOptions.None))
             {
-                if (line.TrimEnd() == "--" + boundary || line.TrimEnd() == "--" + boundary + "--")
+                string delimiter = line.TrimEnd();
+                if (delimiter == "--" + boundary || delimiter == "--" + boundary + "--")
                 {
                     if (part != null)
                     {
                         children.Add(Parse(string.Join("\r\n", part), this));
                     }
-                    part = new List<string>();
-                    if (line.TrimEnd().EndsWith("--" + boundary + "--"))
+                    if (delimiter.Length > boundary.Length + 2)
                     {
                         break;
                     }
+                    part = new List<string>();
                 }
                 else if (part != null)
                 {

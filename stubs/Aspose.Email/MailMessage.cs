@@ -76,7 +76,8 @@ namespace Aspose.Email
             {
                 MemoryStream data = new MemoryStream();
                 part.Content.DecodeTo(data);
-                msg.Attachments.Add(new Attachment(new MemoryStream(data.ToArray()), part.FileName ?? "attachment"));
+                data.Position = 0;
+                msg.Attachments.Add(new Attachment(data, part.FileName ?? "attachment"));
             }
             return msg;
         }

@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Text;
 using Aspose.Email.Mapi;
-using MsgKit;
 using OpenMcdf;
 
 namespace Aspose.Email

@@ -142,15 +142,17 @@ namespace Tests
             Assert.Contains("ADR;TYPE=WORK:;;1 Main St;Springfield;;12345;USA", card);
         }
 
-        [Fact]
-        public void WarnsWhenNoNamesDatabaseIsGiven()
+        [Theory]
+        [InlineData("contacts", "No NSF with contacts added to the application!", true)]
+        [InlineData("calendars", "No NSF with Calendar added to the application!", false)]
+        public void WarnsWhenNoFittingDatabaseIsGiven(string option, string text, bool withMail)
         {
             string root = Run((form, output) =>
             {
                 Form warning = WaitFor(() => Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Text == "Warning"));
                 warning.Invoke((MethodInvoker)(() => warning.Close()));
-            }, "contacts", "msg", "Subject", Mail, "--logs");
-            Assert.Contains("No NSF with contacts added to the application!", File.ReadAllText(Directory.GetFiles(root, "*.log").Single()));
+            }, option, "msg", "Subject", withMail ? new[] { Mail, "--logs" } : new[] { "--logs" });
+            Assert.Contains(text, File.ReadAllText(Directory.GetFiles(root, "*.log").Single()));
             Assert.False(Directory.Exists(Path.Combine(root, "names")));
         }
 

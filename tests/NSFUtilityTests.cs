@@ -37,6 +37,11 @@ namespace Tests
             Assert.Equal("dan@example.com", eml.Cc.Mailboxes.Single().Address);
             Assert.Contains("the budget for <b>2021</b> is attached to the meeting notes.", eml.HtmlBody);
             Assert.Contains("the budget for 2021 is attached", eml.TextBody);
+
+            DateTime sent = new DateTime(2021, 6, 15, 15, 40, 0, DateTimeKind.Utc);
+            MapiMessage offset = nsf.ToMapiMessage(Doc("<item name=\"($BODY)\"><mime>Subject: x\r\nDate: Tue, 15 Jun 2021 16:40:00 +0100\r\nContent-Type: text/plain\r\n\r\nx</mime></item>"));
+            Assert.Equal(sent, ReadMsg(p => offset.Save(p, Aspose.Email.SaveOptions.DefaultMsg)).SentOn.Value.UtcDateTime);
+            Assert.Equal(sent, ReadEml(offset).Date.UtcDateTime);
         }
 
         [Fact]
@@ -93,6 +98,9 @@ namespace Tests
             MapiCalendar calendar = (MapiCalendar)converted.ToMapiMessageItem();
             Assert.Equal("Room 2", calendar.Location);
             Assert.Equal("Appointment", calendar.Body.Trim());
+
+            MapiMessage allDayEntry = nsf.ToMapiCalendar(Doc(common + Item("AppointmentType", "2") + Item("From", "lea@harbour.test")));
+            Assert.Equal("lea@harbour.test", ReadMsg(p => allDayEntry.Save(p, Aspose.Email.SaveOptions.DefaultMsg)).Sender.Email);
         }
 
         [Fact]

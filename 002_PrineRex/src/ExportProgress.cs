@@ -178,7 +178,7 @@ namespace PrineRex
                     }
                     MessageBox.Show("No NSF with Calendar added to the application!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
-                    this.Invoke((MethodInvoker)(() => DialogResult = DialogResult.None));
+                    this.Invoke((MethodInvoker)(() => { DialogResult = DialogResult.None; Close(); }));
                     return;
                 }
                 if (CreateLogs)

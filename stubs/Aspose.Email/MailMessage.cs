@@ -69,7 +69,7 @@ namespace Aspose.Email
             msg.ToList.AddRange(mime.To.Mailboxes.Select(m => new AddressEntry(m.Name, m.Address)));
             msg.CCList.AddRange(mime.Cc.Mailboxes.Select(m => new AddressEntry(m.Name, m.Address)));
             msg.BccList.AddRange(mime.Bcc.Mailboxes.Select(m => new AddressEntry(m.Name, m.Address)));
-            msg.Date = mime.Date.DateTime;
+            msg.Date = mime.Date == DateTimeOffset.MinValue ? default(DateTime) : mime.Date.LocalDateTime;
             msg.Body = mime.TextBody;
             msg.HtmlBody = mime.HtmlBody;
             foreach (MimePart part in mime.Attachments.OfType<MimePart>())

@@ -41,7 +41,7 @@ namespace Aspose.Email.Mapi
 
     public class MapiCalendar
     {
-        private readonly string organizer;
+        internal string Organizer;
         private readonly MapiRecipientCollection attendees;
 
         public MapiCalendar()
@@ -61,7 +61,7 @@ namespace Aspose.Email.Mapi
             Body = description;
             StartDate = startDate;
             EndDate = endDate;
-            this.organizer = organizer;
+            Organizer = organizer;
             this.attendees = attendees;
         }
 
@@ -88,7 +88,7 @@ namespace Aspose.Email.Mapi
         /// <summary>An appointment with the organizer as sender and the attendees as recipients.</summary>
         public void Save(Stream stream, AppointmentSaveFormat format)
         {
-            MsgKit.Appointment item = new MsgKit.Appointment(new MsgKit.Sender(organizer ?? string.Empty, organizer ?? string.Empty), Subject ?? string.Empty);
+            MsgKit.Appointment item = new MsgKit.Appointment(new MsgKit.Sender(Organizer ?? string.Empty, Organizer ?? string.Empty), Subject ?? string.Empty);
             item.Location = Location;
             item.MeetingStart = StartDate;
             item.MeetingEnd = EndDate;

@@ -132,9 +132,13 @@ namespace Tests
         [Fact]
         public void ExportsContactsToVCards()
         {
-            // The code trims ".nsf" as a set of characters, so names.nsf gives the folder "name".
-            string folder = Path.Combine(Run(null, "contacts", "msg", "Subject", Path.Combine(Samples, "names.nsf")), "name", "Contacts");
+            string unnamed = Write("morenames.nsf", "Contacts", "<document unid=\"C1\">" + Item("LastName", "Nobody") + "</document>");
+            string root = Run(null, "contacts", "msg", "Subject", Path.Combine(Samples, "names.nsf"), unnamed, "--logs");
+            string folder = Path.Combine(root, "names", "Contacts");
             Assert.Equal(new[] { "Ann.vcf", "Bob.vcf" }, Names(folder));
+            string log = File.ReadAllText(Directory.GetFiles(root, "*.log").Single());
+            Assert.Contains("File Path : " + unnamed + ", Folder : Contacts, Message Index : 0, Error : ", log);
+            Assert.Contains("::Exporting Contacts Finished!", log);
             string card = File.ReadAllText(Path.Combine(folder, "Ann.vcf"));
             Assert.StartsWith("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Ann\r\nN:Lee;Ann;;;", card);
             Assert.Contains("ORG:Acme\r\nTITLE:Manager\r\nTEL;TYPE=WORK,VOICE:+1 555 0100\r\nTEL;TYPE=CELL,VOICE:+1 555 0101", card);
@@ -143,15 +147,15 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("contacts", "No NSF with contacts added to the application!", true)]
-        [InlineData("calendars", "No NSF with Calendar added to the application!", false)]
-        public void WarnsWhenNoFittingDatabaseIsGiven(string option, string text, bool withMail)
+        [InlineData("contacts", "No NSF with contacts added to the application!", "mail.nsf")]
+        [InlineData("calendars", "No NSF with Calendar added to the application!", "names.nsf")]
+        public void WarnsWhenNoFittingDatabaseIsGiven(string option, string text, string database)
         {
             string root = Run((form, output) =>
             {
                 Form warning = WaitFor(() => Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Text == "Warning"));
                 warning.Invoke((MethodInvoker)(() => warning.Close()));
-            }, option, "msg", "Subject", withMail ? new[] { Mail, "--logs" } : new[] { "--logs" });
+            }, option, "msg", "Subject", Path.Combine(Samples, database), "--logs");
             Assert.Contains(text, File.ReadAllText(Directory.GetFiles(root, "*.log").Single()));
             Assert.False(Directory.Exists(Path.Combine(root, "names")));
         }
@@ -229,12 +233,18 @@ namespace Tests
             Assert.Equal(600, Count(root));
         }
 
-        [Fact]
-        public void AbortStopsTheExportAndLogsIt()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AbortStopsTheExportAndLogsIt(bool paused)
         {
             string root = Run((form, output) =>
             {
                 WaitFor(() => Count(output) > 0);
+                if (paused)
+                {
+                    Click(form, "btnPause");
+                }
                 Click(form, "btnAbort");
             }, "all", "msg", "Subject", LongDb(), "--logs");
             Assert.Contains(":: Error: Aborted by User!", File.ReadAllText(Directory.GetFiles(root, "*.log").Single()));

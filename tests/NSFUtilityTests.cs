@@ -54,7 +54,7 @@ namespace Tests
             Assert.Equal(new DateTime(2021, 3, 5, 9, 0, 0), msg.DeliveryTime);
             var eml = ReadEml(msg);
             Assert.Equal("Bob Roe@O=Acme, Carol Poe@O=Acme", eml.Headers["To"]);
-            Assert.Contains("<tr style = 'background-color:#12;'><td style='width=2in;'><div>Monday</div></td><td style='width=3in;'><div>Bob</div></td></tr>", eml.HtmlBody);
+            Assert.Contains("<tr style = 'background-color:#12;'><td style='width:2in;'><div>Monday</div></td><td style='width:3in;'><div>Bob</div></td></tr>", eml.HtmlBody);
             Assert.StartsWith("<BODY><table>", eml.HtmlBody);
             Assert.DoesNotContain("xmlns", eml.HtmlBody);
         }
@@ -76,6 +76,15 @@ namespace Tests
                 Assert.Equal("Springfield", c.PhysicalAddresses.WorkAddress.City);
                 Assert.Equal("Met at the 2020 fair.", c.Body.Trim());
             }
+
+            NotesDocument named = Doc(Item("FirstName", "Cy") + Item("Nickname", "Ceej") + Item("LastName", "Dunn") + Item("Shortname", "cdunn") + Item("MiddleName", "Jo"));
+            foreach (MapiContact c in new[] { (MapiContact)nsf.ToMapiContact(named).ToMapiMessageItem(), nsf.ToMapiContactItem(named) })
+            {
+                Assert.Equal("Ceej", c.NameInfo.Nickname);
+                Assert.Equal("Dunn", c.NameInfo.Surname);
+                Assert.Equal("Jo", c.NameInfo.MiddleName);
+                Assert.Null(c.ElectronicAddresses.Email3.EmailAddress);
+            }
         }
 
         [Fact]
@@ -86,14 +95,15 @@ namespace Tests
             Assert.True(allDay.IsAllDay);
             Assert.Equal("IPTYPEEVENT", allDay.Body);
             Assert.Equal("IPTYPEANCHOR", nsf.ToMapiCalendarItem(Doc(common + Item("AppointmentType", "7"))).Body);
-            MapiCalendar meeting = nsf.ToMapiCalendarItem(Doc(common + Item("AppointmentType", "3") + Item("SendTo", "CN=Ann Lee/O=Acme") + Item("RequiredAttendees", "CN=Bob Roe/O=Acme")));
+            MapiCalendar meeting = nsf.ToMapiCalendarItem(Doc(common + Item("AppointmentType", "3") + Item("From", "CN=Ann Lee/O=Acme") + Item("SendTo", "CN=Bob Roe/O=Acme") + Item("RequiredAttendees", "CN=Bob Roe/O=Acme") + Item("Categories", "Work")));
             Assert.Equal("IPTYPEMEETING", meeting.Body);
+            Assert.Equal(new[] { "Work" }, meeting.Categories);
             Storage.Message msg = ReadMsg(p => meeting.Save(p, Aspose.Email.Calendar.AppointmentSaveFormat.Msg));
             Assert.Equal("Ann Lee O=Acme", msg.Sender.DisplayName);
             Assert.Equal("Bob Roe O=Acme", msg.Recipients.Single().Email);
             Assert.Equal(new DateTime(2021, 3, 10, 9, 0, 0).ToUniversalTime(), msg.Appointment.Start.Value.UtcDateTime);
 
-            MapiMessage converted = nsf.ToMapiCalendar(Doc(common + Item("AppointmentType", "3") + Item("From", "CN=Ann Lee/O=Acme") + Item("Location", "Room 2")));
+            MapiMessage converted = nsf.ToMapiCalendar(Doc(common + Item("AppointmentType", "3") + Item("From", "CN=Ann Lee/OU=Sales/O=Acme") + Item("Location", "Room 2")));
             Assert.Equal("Ann Lee@Acme", converted.SenderEmailAddress);
             MapiCalendar calendar = (MapiCalendar)converted.ToMapiMessageItem();
             Assert.Equal("Room 2", calendar.Location);
@@ -101,6 +111,9 @@ namespace Tests
 
             MapiMessage allDayEntry = nsf.ToMapiCalendar(Doc(common + Item("AppointmentType", "2") + Item("From", "lea@harbour.test")));
             Assert.Equal("lea@harbour.test", ReadMsg(p => allDayEntry.Save(p, Aspose.Email.SaveOptions.DefaultMsg)).Sender.Email);
+
+            NotesDocument undated = Doc(Item("Subject", "Someday") + Item("AppointmentType", "0"));
+            Assert.Equal(default(DateTime), nsf.ToMapiCalendarItem(undated).StartDate);
         }
 
         [Fact]
@@ -160,13 +173,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ItemMailCarriesItsFileAttachments()
+        {
+            MapiMessage msg = nsf.ToMapiMessage(Doc(Item("Subject", "x") + "<item name=\"$FILE\"><object><file name=\"r.bin\"><filedata>AAEC/w==</filedata></file></object></item>"));
+            var part = (MimeKit.MimePart)ReadEml(msg).Attachments.Single();
+            var data = new MemoryStream();
+            part.Content.DecodeTo(data);
+            Assert.Equal("r.bin", part.FileName);
+            Assert.Equal(new byte[] { 0, 1, 2, 255 }, data.ToArray());
+        }
+
+        [Fact]
         public void RepeatOccurrenceCountersTakeTheNextInstance()
         {
             string dates = "<item name=\"StartDateTime\"><datetimelist><datetime>2021-03-01T09:00:00</datetime><datetime>2021-03-08T09:00:00</datetime></datetimelist></item>"
                 + "<item name=\"EndDateTime\"><datetimelist><datetime>2021-03-01T10:00:00</datetime><datetime>2021-03-08T10:00:00</datetime></datetimelist></item>";
             NotesDocument item = Doc(Item("Subject", "Standup") + dates + Item("AllDayEvent", "0") + Item("EnteredDates", "2021-03-01"));
-            Assert.Equal(new DateTime(2021, 3, 1, 9, 0, 0), nsf.ToMapiCalendarItem(item).StartDate);
-            Assert.Equal(new DateTime(2021, 3, 8, 9, 0, 0), nsf.ToMapiCalendarItem(item).StartDate);
+            MapiCalendar first = nsf.ToMapiCalendarItem(item);
+            Assert.Equal(new DateTime(2021, 3, 1, 9, 0, 0).ToUniversalTime(), first.StartDate);
+            Assert.Equal(DateTimeKind.Utc, first.StartDate.Kind);
+            Assert.Equal(new DateTime(2021, 3, 8, 9, 0, 0).ToUniversalTime(), nsf.ToMapiCalendarItem(item).StartDate);
 
             NotesDocument message = Doc(Item("Subject", "Standup") + dates + Item("CalendarDateTime", "1") + Item("DayOfWeekMask", "1"));
             Assert.Equal(new DateTime(2021, 3, 1, 10, 0, 0).ToUniversalTime(), ((MapiCalendar)nsf.ToMapiCalendar(message).ToMapiMessageItem()).EndDate);
@@ -179,11 +205,12 @@ namespace Tests
             string text = "<text><style/>v</text>";
             string table = "<notedata><table><tablecolumn/>"
                 + "<tablecell bgcolor=\"1\" BORDERCOLOR=\"FFFFFF\"><body bgcolor=\"7\" size=\"12\">" + text + "</body><body size=\"1\">" + text + "</body></tablecell>"
-                + "<tablecell bgcolor=\"00FF00\"><body>" + text + "</body></tablecell>"
+                + "<tablecell bgcolor=\"00FF00\"><body bgcolor=\"FF\" size=\"12pt\">" + text + "</body></tablecell>"
                 + "<tablecell><body BORDERCOLOR=\"ABCDEF\">" + text + "</body></tablecell></table></notedata>";
-            string html = ReadEml(nsf.ToMapiMessage(Doc(Item("Subject", "t") + table))).HtmlBody;
-            Assert.Contains("<tr style = 'border-color:#FFFFFF;'><td style='width=0;background-color:#7;Font-Size:12;'><div>v</div></td><td style='width=0;'><div>v</div></td></tr>", html);
-            Assert.Contains("</tr><tr style = ''><td style='width=0;border-color:ABCDEF;'><div>v</div></td></tr></table></table>", html);
+            string html = ReadEml(nsf.ToMapiMessage(Doc(Item("Subject", "t") + table + "<notedata><data>rendition-list</data></notedata><customdata/>"))).HtmlBody;
+            Assert.Contains("<tr style = 'border-color:#FFFFFF;'><td style='width:0;background-color:#7;Font-Size:12;'><div>v</div></td><td style='width:0;'><div>v</div></td></tr>", html);
+            Assert.Contains("</tr><tr style = 'background-color:#00FF00;'><td style='width:0;background-color:#FF;'><div>v</div></td></tr>", html);
+            Assert.Contains("</tr><tr style = ''><td style='width:0;border-color:ABCDEF;'><div>v</div></td></tr></table><div>rendition-list</div></BODY>", html);
         }
 
         [Fact]

@@ -46,13 +46,12 @@ namespace NordeLix
                 // so signature content never reaches the body.
                 foreach (XmlNode signature in xmlDoc.GetElementsByTagName("signatures"))
                 {
-                	foreach (XmlNode sigNode in signature.ChildNodes)
+                	foreach (XmlNode sigNode in signature.ChildNodes.Cast<XmlNode>().ToList())
                     {
                         if (sigNode.Name == "signature")
                 		{
-                			// This removes a child while walking ChildNodes of the same parent.
-                			// The live list shifts after each removal, so the next sibling is
-                			// skipped.
+                			// The walk runs over a copy of ChildNodes, so removing a child here
+                			// skips none of its siblings.
                 			signature.RemoveChild(sigNode);
                 		}
                     }
@@ -128,10 +127,10 @@ namespace NordeLix
                                         style += "font-size:" + attr.Value + "px;";
                                         break;
                                     case "inline-block":
-                                        // When inline-block is "TRUE", this emits "display:;", an
-                                        // empty display value. Any other value is copied into the
-                                        // display property as given.
-                                        style += "display:" + (attr.Value == "TRUE" ? "" : attr.Value) + ";";
+                                        // When inline-block is "TRUE", this emits
+                                        // "display:inline-block;". Any other value is copied into
+                                        // the display property as given.
+                                        style += "display:" + (attr.Value == "TRUE" ? "inline-block" : attr.Value) + ";";
                                         break;
                                 }
                             }
@@ -235,9 +234,8 @@ namespace NordeLix
                 	string imageNode = string.Empty;
                 	foreach (XmlNode CGNode in xmlDoc.GetElementsByTagName("customdata"))
                 	{
-                		// A customdata element with no name attribute throws here, and the outer
-                		// catch then skips the whole body and image section.
-                		if (CGNode.Attributes.GetNamedItem("name").InnerText == "Body")
+                		// A customdata element with no name attribute is not a Body one.
+                		if (CGNode.Attributes.GetNamedItem("name") != null && CGNode.Attributes.GetNamedItem("name").InnerText == "Body")
                 		{
                 			imageNode += CorrectString(CGNode.FirstChild.InnerXml + "<richtext/>");
                 		}
@@ -583,10 +581,10 @@ namespace NordeLix
                         for (int i = 0; i < items.Length; i++)
                         {
                             NotesItem item = items[i] as NotesItem;
-                            // Attachment names are taken from the values of every item named Body.
+                            // Attachment names are taken from the values of every item named $FILE.
                             // Any value that does not name an attachment throws inside and is
                             // skipped.
-                            if (item.Name.Equals("Body"))
+                            if (item.Name.Equals("$FILE"))
                             {
                                 Object[] vals = item.Values;
                                 for (int j = 0; j < vals.Length; j++)
@@ -594,13 +592,12 @@ namespace NordeLix
                                     try
                                     {
                                         NotesEmbeddedObject embedObj = notesMsg.GetAttachment(vals[j].ToString());
-                                        // Files are extracted to the temp folder under a cleaned
-                                        // name. Two attachments with the same cleaned name
-                                        // overwrite the same file, and the files are not deleted
-                                        // here.
-                                        fileName = Path.GetTempPath() + CorrectString(embedObj.Name, "http://www.lotus.com/dxl");
+                                        // Each file is extracted to a random temp file, read into
+                                        // memory under its cleaned name, then the file is deleted.
+                                        fileName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                                         embedObj.ExtractFile(fileName);
-                                        mialMsg.AddAttachment(new Attachment(fileName));
+                                        mialMsg.AddAttachment(new Attachment(new MemoryStream(File.ReadAllBytes(fileName)), CorrectString(embedObj.Name, "http://www.lotus.com/dxl")));
+                                        File.Delete(fileName);
                                     }
                                     catch (Exception ex)
                                     { }
@@ -628,9 +625,9 @@ namespace NordeLix
                     }
                     catch (System.Exception e)
                     {
-                        // The fallback reads the same PostedDate as the try, so a failure here
+                        // DeliveredDate is used when PostedDate cannot be converted; a failure here
                         // escapes to the outer catch and skips ClientSubmitTime.
-                        mapiMsg.DeliveryTime = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
+                        mapiMsg.DeliveryTime = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("DeliveredDate")));
                     }
                     try
                     {

@@ -25,7 +25,7 @@ namespace NordeLix
             string html = string.Empty;
             if (Nod.Name == "data")
             {
-                html = html + Nod.InnerXml + "</div>";
+                html = html + "<div>" + Nod.InnerXml + "</div>";
 
             }
             else if (Nod.Name == "body")
@@ -60,7 +60,8 @@ namespace NordeLix
             }
             else if (Nod.Name == "table")
             {
-                html = html + TableFormola(Nod) + "</table>";
+                // TableFormola closes the table itself.
+                html = html + TableFormola(Nod);
 
             }
 
@@ -114,11 +115,10 @@ namespace NordeLix
                         // Falls back to bordercolor, which is never assigned and so is always
                         // empty. In that case no border-color rule is written.
                         BorderColor = CHILD.Attributes.GetNamedItem("BORDERCOLOR") != null ? ((CHILD.Attributes.GetNamedItem("BORDERCOLOR").Value == "FFFFFF") ? "#FFFFFF" : CHILD.Attributes.GetNamedItem("BORDERCOLOR").Value) : bordercolor;
-                        // Convert.ToInt32 parses base-10 text only. A value such as "00FF00"
-                        // throws a FormatException, and the catch below ends this row. A value of
+                        // The colour is read as hex, so a value such as "00FF00" is kept. A value of
                         // "0" or "1" is skipped, so only values above 1 produce a background
                         // colour.
-                        if (color != string.Empty && Convert.ToInt32(color) > 1)
+                        if (color != string.Empty && Convert.ToInt32(color, 16) > 1)
                         {
                             Style = Style + "background-color:#" + color + ";";
                         }
@@ -154,20 +154,21 @@ namespace NordeLix
                                 color = Child.Attributes.GetNamedItem("bgcolor") != null ? Child.Attributes.GetNamedItem("bgcolor").Value : string.Empty;
                                 size = Child.Attributes.GetNamedItem("size") != null ? Child.Attributes.GetNamedItem("size").Value : string.Empty;
                                 BorderColor = Child.Attributes.GetNamedItem("BORDERCOLOR") != null ? (Child.Attributes.GetNamedItem("BORDERCOLOR").Value == "FFFFFF" ? "#FFFFFF" : Child.Attributes.GetNamedItem("BORDERCOLOR").Value) : bordercolor;
-                                Style = Style + "width=" + width + ";";
+                                Style = Style + "width:" + width + ";";
                                 if (BorderColor != string.Empty)
                                 {
                                     Style = Style + "border-color:" + BorderColor + ";";
                                 }
 
-                                if (color != string.Empty && Convert.ToInt32(color) > 1)
+                                if (color != string.Empty && Convert.ToInt32(color, 16) > 1)
                                 {
                                     Style = Style + "background-color:#" + color + ";";
                                 }
-                                // Size follows the same rule as colour. It must parse as a base-10
-                                // integer, and only values above 1 are emitted. For example, size
-                                // "12" adds "Font-Size:12;".
-                                if (size != string.Empty && Convert.ToInt32(size) > 1)
+                                // Size must parse as a base-10 integer, and only values above 1 are
+                                // emitted. For example, size "12" adds "Font-Size:12;", and "12pt"
+                                // adds nothing.
+                                int fontSize;
+                                if (size != string.Empty && int.TryParse(size, out fontSize) && fontSize > 1)
                                 {
                                     Style = Style + "Font-Size:" + size + ";";
                                 }
@@ -216,8 +217,6 @@ namespace NordeLix
             catch (Exception ex) { }
             try
             {
-                // Nickname is assigned again further down from "LastName". When both items exist,
-                // the later value is the one kept.
                 contact.NameInfo.Nickname = Mail.GetFirstItem("Nickname").Text;
             }
             catch (Exception ex) { }
@@ -350,13 +349,11 @@ namespace NordeLix
             catch (Exception ex) { }
             try
             {
-                contact.NameInfo.Nickname = Mail.GetFirstItem("LastName").Text;
+                contact.NameInfo.Nickname = Mail.GetFirstItem("Nickname").Text;
             }
             catch (Exception ex) { }
             try
             {
-                // Surname is assigned again below from "Shortname". When Shortname exists, it
-                // replaces the LastName value.
                 contact.NameInfo.Surname = Mail.GetFirstItem("LastName").Text;
             }
             catch (Exception ex) { }
@@ -402,7 +399,7 @@ namespace NordeLix
             catch (Exception ex) { }
             try
             {
-                contact.NameInfo.Surname = Mail.GetFirstItem("Shortname").Text;
+                contact.NameInfo.Surname = Mail.GetFirstItem("LastName").Text;
             }
             catch (Exception ex) { }
             try
@@ -423,7 +420,7 @@ namespace NordeLix
             catch (Exception ex) { }
             try
             {
-                contact.ElectronicAddresses.Email3.EmailAddress = Mail.GetFirstItem("MiddleName").Text;
+                contact.NameInfo.MiddleName = Mail.GetFirstItem("MiddleName").Text;
             }
             catch (Exception ex) { }
             try
@@ -617,7 +614,7 @@ namespace NordeLix
             catch (Exception ex) { }
             try
             {
-                contact.NameInfo.Nickname = Mail.GetFirstItem("LastName").Text;
+                contact.NameInfo.Nickname = Mail.GetFirstItem("Nickname").Text;
             }
             catch (Exception ex) { }
             try
@@ -667,7 +664,7 @@ namespace NordeLix
             catch (Exception ex) { }
             try
             {
-                contact.NameInfo.Surname = Mail.GetFirstItem("Shortname").Text;
+                contact.NameInfo.Surname = Mail.GetFirstItem("LastName").Text;
             }
             catch (Exception ex) { }
             try
@@ -687,7 +684,7 @@ namespace NordeLix
             catch (Exception ex) { }
             try
             {
-                contact.ElectronicAddresses.Email3.EmailAddress = Mail.GetFirstItem("MiddleName").Text;
+                contact.NameInfo.MiddleName = Mail.GetFirstItem("MiddleName").Text;
             }
             catch (Exception ex) { }
             try

@@ -33,7 +33,7 @@ namespace NordeLix
             catch (Exception ex) { }
 
 
-            string from = DisplayString(Mail.GetItemValue("SendTo"));
+            string from = DisplayString(Mail.GetItemValue("From"));
             if (from.Contains("CN="))
             {
                 from = from.Replace("CN=", string.Empty).Replace("O=Lincoln", string.Empty).Replace("/", " ");
@@ -87,7 +87,7 @@ namespace NordeLix
             catch (Exception ex) { }
             try { calendar.Uid = DisplayString(Mail.GetItemValue("UID")); }
             catch (Exception ex) { }
-            try { calendar.Categories = (string[])Mail.GetItemValue("Categories"); }
+            try { calendar.Categories = Array.ConvertAll(Mail.GetItemValue("Categories"), o => o.ToString()); }
             catch (Exception ex) { }
             try { calendar.Body = Mail.GetFirstItem("Body").Text; }
             catch (Exception ex) { }
@@ -100,47 +100,52 @@ namespace NordeLix
             calendar.StartDate = default(DateTime);
             try { calendar.StartDate = Convert.ToDateTime(Mail.GetFirstItem("StartDateTime").Text).ToUniversalTime(); }
             catch (Exception ex) { }
-            try { calendar.EndDate = Convert.ToDateTime(Mail.GetFirstItem("EndDateTime").Text).ToUniversalTime(); calendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD); }
+            try { calendar.EndDate = Convert.ToDateTime(Mail.GetFirstItem("EndDateTime").Text).ToUniversalTime(); }
             catch (Exception ex) { }
+            calendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD);
 
             // When no start time came through, the dates are taken from the item arrays;
             // recipientList, keyed by subject plus the joined EnteredDates, counts how many copies
             // of a repeating entry have been seen so far.
             if (calendar.StartDate == default(DateTime))
             {
-                string intiallist = string.Empty;
-
-                Array dates = (Array)Mail.GetItemValue("EnteredDates");
-
-                if (DisplayString(Mail.GetItemValue("AllDayEvent")) == "0")
+                // A date that does not convert leaves StartDate and EndDate where they are.
+                try
                 {
-                    foreach (object o in dates) { intiallist += o.ToString(); }
-                    if (recipientList.Contains(calendar.Subject + intiallist))
+                    string intiallist = string.Empty;
+
+                    Array dates = (Array)Mail.GetItemValue("EnteredDates");
+
+                    if (DisplayString(Mail.GetItemValue("AllDayEvent")) == "0")
                     {
-                        // The stored count picks which repeat instance to use: the first copy uses
-                        // element 0 and stores 1, so the second copy reads element 1, the third
-                        // element 2, and so on.
-                        calendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)recipientList[calendar.Subject + intiallist]));
-                        calendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)recipientList[calendar.Subject + intiallist]));
-                        // Advance the count only after both dates were read, so the next document
-                        // with the same subject and dates takes the following instance.
-                        recipientList[calendar.Subject + intiallist] = (int)recipientList[calendar.Subject + intiallist] + 1;
+                        foreach (object o in dates) { intiallist += o.ToString(); }
+                        if (recipientList.Contains(calendar.Subject + intiallist))
+                        {
+                            // The stored count picks which repeat instance to use: the first copy uses
+                            // element 0 and stores 1, so the second copy reads element 1, the third
+                            // element 2, and so on.
+                            calendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)recipientList[calendar.Subject + intiallist])).ToUniversalTime();
+                            calendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)recipientList[calendar.Subject + intiallist])).ToUniversalTime();
+                            // Advance the count only after both dates were read, so the next document
+                            // with the same subject and dates takes the following instance.
+                            recipientList[calendar.Subject + intiallist] = (int)recipientList[calendar.Subject + intiallist] + 1;
+                        }
+                        else
+                        {
+                            // First time this subject and date list is seen: take the first instance
+                            // and start the count at 1.
+                            recipientList.Add(calendar.Subject + intiallist, 1);
+                            calendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime"))).ToUniversalTime();
+                            calendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime"))).ToUniversalTime();
+                        }
                     }
                     else
                     {
-                        // First time this subject and date list is seen: take the first instance
-                        // and start the count at 1.
-                        recipientList.Add(calendar.Subject + intiallist, 1);
-                        calendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
-                        calendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
+                        calendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime"))).ToUniversalTime();
+                        calendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime"))).ToUniversalTime();
                     }
                 }
-                else
-                {
-                    calendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
-                    calendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
-                }
-              
+                catch (Exception ex) { }
             }
             if (Mail.HasEmbedded)
             {

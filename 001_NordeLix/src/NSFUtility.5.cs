@@ -54,9 +54,8 @@ namespace NordeLix
             string email = Convert.ToString(DisplayString(Mail.GetItemValue("From")));
             if (email.Contains("CN="))
             {
-                // Example: "CN=Ann/OU=Sales/O=Org" becomes "Ann@Org". A second OU part would leave
-                // a "/" that the next line turns into "@".
-                email = email.Replace("CN=", string.Empty).Replace("/OU=", string.Empty).Replace("/O=", "@");
+                // Example: "CN=Ann/OU=Sales/O=Org" becomes "Ann@Org": every OU part is dropped.
+                email = System.Text.RegularExpressions.Regex.Replace(email.Replace("CN=", string.Empty), "/OU=[^/]*", string.Empty).Replace("/O=", "@");
             }
             email=email.Replace('/','@');
             string strb = Convert.ToString(DisplayString(Mail.GetItemValue("AppointmentType")));
@@ -110,7 +109,7 @@ namespace NordeLix
             catch (Exception) { }
             try
             {
-            mapiCalendar.Categories = (string[])Mail.GetItemValue("Categories");
+            mapiCalendar.Categories = Array.ConvertAll(Mail.GetItemValue("Categories"), o => o.ToString());
             }
             catch (Exception) { }
             try
@@ -146,54 +145,60 @@ namespace NordeLix
             try
             {
                 mapiCalendar.EndDate = Convert.ToDateTime(Mail.GetFirstItem("EndDateTime").Text).ToUniversalTime();
-                // The submit flag is set only when the end date parsed.
-                mapiCalendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_SUBMIT);
             }
             catch
             {
 
             }
+            mapiCalendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD);
 
             // Reached only when the StartDateTime text did not parse, so StartDate still holds its
             // default value. Dates are then read from the item values instead.
             if (mapiCalendar.StartDate == default(DateTime))
             {
-                string strC = string.Empty;
-                object[] days = (object[])Mail.GetItemValue("DayOfWeekMask");
-                // The by-occurrence lookup applies only when CalendarDateTime reads as "1".
-                // Otherwise the first dates are used directly.
-                if (Convert.ToString(DisplayString(Mail.GetItemValue("CalendarDateTime"))) == Convert.ToString((object)1))
+                // A date that does not convert leaves StartDate and EndDate where they are.
+                try
                 {
-                    foreach (object dd in days)
+                    string strC = string.Empty;
+                    object[] days = (object[])Mail.GetItemValue("DayOfWeekMask");
+                    // The by-occurrence lookup applies only when CalendarDateTime reads as "1".
+                    // Otherwise the first dates are used directly.
+                    if (Convert.ToString(DisplayString(Mail.GetItemValue("CalendarDateTime"))) == Convert.ToString((object)1))
                     {
-                        strC += dd.ToString();
-                    }
-                    // Repeating entries share a key made of the subject plus the joined
-                    // DayOfWeekMask values. For example, subject "Standup" with mask values 1 and
-                    // 3 gives "Standup13". The stored count picks which occurrence's dates to use.
-                    if (dayFrequency.Contains(mapiCalendar.Subject + strC))
-                    {
-                        mapiCalendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
-                        mapiCalendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC]));
-                        // Advancing the count makes the next entry with the same key take the
-                        // following occurrence.
-                        dayFrequency[mapiCalendar.Subject + strC] = (int)dayFrequency[mapiCalendar.Subject + strC] + 1;
+                        foreach (object dd in days)
+                        {
+                            strC += dd.ToString();
+                        }
+                        // Repeating entries share a key made of the subject plus the joined
+                        // DayOfWeekMask values. For example, subject "Standup" with mask values 1 and
+                        // 3 gives "Standup13". The stored count picks which occurrence's dates to use.
+                        if (dayFrequency.Contains(mapiCalendar.Subject + strC))
+                        {
+                            mapiCalendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC])).ToUniversalTime();
+                            mapiCalendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC])).ToUniversalTime();
+                            // Advancing the count makes the next entry with the same key take the
+                            // following occurrence.
+                            dayFrequency[mapiCalendar.Subject + strC] = (int)dayFrequency[mapiCalendar.Subject + strC] + 1;
+                        }
+                        else
+                        {
+                            // The first entry for a key takes the first dates and stores 1, so the
+                            // next matching entry reads index 1.
+                            dayFrequency.Add(mapiCalendar.Subject + strC, 1);
+                            mapiCalendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime"))).ToUniversalTime();
+                            mapiCalendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime"))).ToUniversalTime();
+                        }
                     }
                     else
                     {
-                        // The first entry for a key takes the first dates and stores 1, so the
-                        // next matching entry reads index 1.
-                        dayFrequency.Add(mapiCalendar.Subject + strC, 1);
-                        mapiCalendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
-                        mapiCalendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
+                        mapiCalendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime"))).ToUniversalTime();
+                        mapiCalendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime"))).ToUniversalTime();
                     }
                 }
-                else
+                catch
                 {
-                    mapiCalendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime")));
-                    mapiCalendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime")));
-                }              
-                
+
+                }
             }
             if (Mail.HasEmbedded)
             {
@@ -229,13 +234,13 @@ namespace NordeLix
 		{
 			// Only the file name part is kept, so a name holding directory parts still lands
 			// inside the temp folder. Empty, "." and ".." names are replaced by a random GUID
-			// name.
+			// name. A random GUID comes before the name too, so no other file is overwritten.
 			string name = Path.GetFileName(attachmentName ?? string.Empty);
 			if (string.IsNullOrEmpty(name) || name == "." || name == "..")
 			{
 				name = Guid.NewGuid().ToString("N");
 			}
-			return Path.Combine(Path.GetTempPath(), name);
+			return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "-" + name);
 		}
 	}
 }

@@ -46,50 +46,58 @@ namespace NordeLix
             try
             {
                 mapicalendar.EndDate = Convert.ToDateTime(Mail.GetFirstItem(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 })).Text);
-                mapicalendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_SUBMIT);
             }
             catch (Exception)
             {
 
             }
+            mapicalendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD);
             // A start date still at its default means the direct text read above failed or was
             // empty. The dates are then taken from the item's value list, and for repeating
             // entries the shared "body" counter picks which occurrence this document gets.
             if (mapicalendar.StartDate == default(DateTime))
             {
-                string list = string.Empty;
-                object[] values = (object[])Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 179, 213, 159, 214, 121, 30, 9, 78, 116, 49, 9, 7, 52, 70, 102, 40, 54, 2, 111, 129, 95, 168, 123, 252, 158, 252, 139, 205, 163, 116, 77, 207, 185, 226 }, new byte[] { 208, 189, 234, 187, 22, 127, 117, 32, 20, 67, 97, 101, 80, 46 }));
-                if ((string)this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 68, 229, 113, 8, 136, 72, 170, 20, 181, 45, 50, 23, 110, 131, 190 }, new byte[] { 205, 91, 254, 216, 222, 213, 188 }))) == StringDecryptor.ENCRYPT(new byte[] { 158, 94, 48, 41, 76, 34, 185, 110, 229, 139, 75, 127, 139, 4, 191, 208 }, new byte[] { 55, 40, 83, 12, 32, 82, 107, 140 }))
+                // A date that does not convert leaves StartDate and EndDate where they are.
+                try
                 {
-                    // The key is the subject plus every value of the list item joined without
-                    // separators, so documents with the same subject and the same list share one
-                    // counter.
-                    foreach (object item in values) list += item.ToString();
-                    // If the key was seen before, its count is used as the index into the
-                    // multi-valued start and end items. For example, the second document with a
-                    // given key reads index 1, and the third reads index 2.
-                    if (body.Contains(mapicalendar.Subject + list))
+                    string list = string.Empty;
+                    object[] values = (object[])Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 179, 213, 159, 214, 121, 30, 9, 78, 116, 49, 9, 7, 52, 70, 102, 40, 54, 2, 111, 129, 95, 168, 123, 252, 158, 252, 139, 205, 163, 116, 77, 207, 185, 226 }, new byte[] { 208, 189, 234, 187, 22, 127, 117, 32, 20, 67, 97, 101, 80, 46 }));
+                    if ((string)this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 68, 229, 113, 8, 136, 72, 170, 20, 181, 45, 50, 23, 110, 131, 190 }, new byte[] { 205, 91, 254, 216, 222, 213, 188 }))) == StringDecryptor.ENCRYPT(new byte[] { 158, 94, 48, 41, 76, 34, 185, 110, 229, 139, 75, 127, 139, 4, 191, 208 }, new byte[] { 55, 40, 83, 12, 32, 82, 107, 140 }))
                     {
-                        mapicalendar.StartDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 })), (int)body[mapicalendar.Subject + list]));
-                        mapicalendar.EndDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 })), (int)body[mapicalendar.Subject + list]));
+                        // The key is the subject plus every value of the list item joined without
+                        // separators, so documents with the same subject and the same list share one
+                        // counter.
+                        foreach (object item in values) list += item.ToString();
+                        // If the key was seen before, its count is used as the index into the
+                        // multi-valued start and end items. For example, the second document with a
+                        // given key reads index 1, and the third reads index 2.
+                        if (body.Contains(mapicalendar.Subject + list))
+                        {
+                            mapicalendar.StartDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 })), (int)body[mapicalendar.Subject + list]));
+                            mapicalendar.EndDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 })), (int)body[mapicalendar.Subject + list]));
 
-                        // Increment only after both dates are read, so the index used above
-                        // matches the number of earlier documents with this key.
-                        body[mapicalendar.Subject + list] = (int)body[mapicalendar.Subject + list] + 1;
+                            // Increment only after both dates are read, so the index used above
+                            // matches the number of earlier documents with this key.
+                            body[mapicalendar.Subject + list] = (int)body[mapicalendar.Subject + list] + 1;
+                        }
+                        else
+                        {
+                            // The first document with a key stores 1, so the next one reads index 1,
+                            // and this one takes the value as a whole string.
+                            body.Add(mapicalendar.Subject + list, 1);
+                            mapicalendar.StartDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
+                            mapicalendar.EndDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
+                        }
                     }
                     else
                     {
-                        // The first document with a key stores 1, so the next one reads index 1,
-                        // and this one takes the value as a whole string.
-                        body.Add(mapicalendar.Subject + list, 1);
                         mapicalendar.StartDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
                         mapicalendar.EndDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
                     }
                 }
-                else
+                catch (Exception)
                 {
-                    mapicalendar.StartDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
-                    mapicalendar.EndDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
+
                 }
             }
             // ReminderSet is true only when the value parses as a boolean and that boolean is

@@ -158,7 +158,7 @@ namespace NordeLix
 						if (tmpitem.Name == "ActualCompletionDate")
 						{
 						var comp=tmpitem.Text;
-						tasks.Status = MapiTaskStatus.InProgress;
+						tasks.Status = MapiTaskStatus.Completed;
 						}
 						if (tmpitem.Name == "Body")
 						{
@@ -219,7 +219,7 @@ namespace NordeLix
                 if (tmpitem.Name == "ActualCompletionDate")
                 {
                   var comp = tmpitem.Text;
-                  tasks.Status = MapiTaskStatus.InProgress;
+                  tasks.Status = MapiTaskStatus.Completed;
                 }
                 if (tmpitem.Name == "Body")
                 {
@@ -289,7 +289,7 @@ namespace NordeLix
             if (tmpitem.Name == "ActualCompletionDate")
             {
               var comp = tmpitem.Text;
-              tasks.Status = MapiTaskStatus.InProgress;
+              tasks.Status = MapiTaskStatus.Completed;
             }
             if (tmpitem.Name == "Body")
             {

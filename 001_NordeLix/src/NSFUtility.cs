@@ -41,25 +41,33 @@ namespace NordeLix
             // ignoring case.
             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"(?i)=\?" + strEncoding + @"\?[B|Q]\?[a-z|0-9|+|/|=]+\?=");
             string[] sa;
-            byte[] ba = new byte[2];
+            List<byte> ba = new List<byte>();
             System.Text.RegularExpressions.Match m = r.Match(strHeaderValue);
             while (m.Success)
             {
-                // Splitting on '=' relies on the text between the first two '=' signs being a hex
-                // pair; sa[1] and sa[2] are each parsed as one byte.
-                sa = m.Value.Split(new char[] { '=' });
-                ba[0] = (byte)System.Convert.ToInt32(sa[1], 16);
-                ba[1] = (byte)System.Convert.ToInt32(sa[2], 16);
-                string s = enconv.GetString(ba);
+                // Splitting on '?' gives the encoding in sa[2] and the encoded text in sa[3]: B is
+                // base64, and Q writes a byte as '=' and a hex pair.
+                sa = m.Value.Split(new char[] { '?' });
+                ba.Clear();
+                if (sa[2].ToUpper() == "B")
+                {
+                    ba.AddRange(System.Convert.FromBase64String(sa[3]));
+                }
+                for (int i = 0; sa[2].ToUpper() == "Q" && i < sa[3].Length; i++)
+                {
+                    ba.Add(sa[3][i] == '=' ? System.Convert.ToByte(sa[3].Substring(i + 1, 2), 16) : (byte)sa[3][i]);
+                    i += sa[3][i] == '=' ? 2 : 0;
+                }
+                string s = enconv.GetString(ba.ToArray());
                 strHeaderValue = strHeaderValue.Replace(m.Value, s);
                 m = m.NextMatch();
             }
             // Moves the '?' from after the charset name to before it, so the leftover markers
             // match the pattern removed next.
             strHeaderValue = strHeaderValue.Replace(strEncoding + "?", "?" + strEncoding + "");
-            // The greedy ".+" removes everything from the first "=?ISO" to the last "?=",
-            // including any text between two markers.
-            System.Text.RegularExpressions.Regex rIdentifier = new System.Text.RegularExpressions.Regex(@"=\?(?i)ISO.+\?=");
+            // The lazy ".+?" removes each marker from "=?ISO" to the nearest "?=", keeping any
+            // text between two markers.
+            System.Text.RegularExpressions.Regex rIdentifier = new System.Text.RegularExpressions.Regex(@"=\?(?i)ISO.+?\?=");
             m = rIdentifier.Match(strHeaderValue);
             while (m.Success)
             {
@@ -154,7 +162,7 @@ namespace NordeLix
                 while (childEntity != null)
                     {
                     WriteMailEntity(writer, childEntity);
-                    childEntity = childEntity.GetNextEntity(SEARCH_PATH.SEARCH_DEPTH);
+                    childEntity = childEntity.GetNextSibling();
                     }
                 writer.WriteLine(entity.BoundaryEnd);
                 writer.Flush();
@@ -202,8 +210,10 @@ namespace NordeLix
                             {
                             WriteMailEntity(writer, childEntity);
                             // If the recursive call throws before this line, childEntity does not
-                            // advance and the loop repeats on the same entity.
-                            childEntity = childEntity.GetNextEntity(SEARCH_PATH.SEARCH_DEPTH);
+                            // advance and the loop repeats on the same entity. The recursive call
+                            // has written the child's own children, so the walk goes on with its
+                            // next sibling.
+                            childEntity = childEntity.GetNextSibling();
                             }
                         catch (Exception exc)
                             {
@@ -250,9 +260,9 @@ namespace NordeLix
                     catch (Exception exc)
                         {
                         }
-                    // SEARCH_DEPTH walks into children too, so nested entities may be reached here
-                    // as well as through the recursive writers.
-                    child = child.GetNextEntity(SEARCH_PATH.SEARCH_DEPTH);
+                    // The writers have written the entity's children, so only its siblings are
+                    // walked here.
+                    child = child.GetNextSibling();
                     }
 
                 // The writer has been flushed by WriteMessageEntities, and the stream must be
@@ -263,7 +273,7 @@ namespace NordeLix
                 // once, from the embedded objects below.
                 msg.Attachments.Clear();
                 // Conversion is switched back on before reading items and attachments, and is set
-                // again after the finally block because the early return for documents without a
+                // again in the finally block because the early return for documents without a
                 // body skips this line.
                 Session.ConvertMime = true;
                 try
@@ -292,11 +302,11 @@ namespace NordeLix
                                             continue;
                                             }
                                         // Files go straight into the temp folder under their own
-                                        // names, so two attachments with the same name in one
-                                        // message overwrite the same file.
+                                        // names, are read into memory and deleted again.
                                         fileName = System.IO.Path.GetTempPath() + attachmentName;
                                         part.ExtractFile(fileName);
-                                        msg.AddAttachment(new Attachment(fileName));
+                                        msg.AddAttachment(new Attachment(new MemoryStream(File.ReadAllBytes(fileName)), attachmentName));
+                                        File.Delete(fileName);
                                         }
                                     catch (Exception exc)
                                         {
@@ -315,6 +325,7 @@ namespace NordeLix
                 {
                 msWriter.Dispose();
                 ms.Dispose();
+                Session.ConvertMime = true;
                 }
             MapiMessage resultMsg = MapiMessage.FromMailMessage(msg);
             Session.ConvertMime = true;

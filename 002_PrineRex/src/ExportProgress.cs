@@ -77,6 +77,9 @@ namespace PrineRex
         }
         private void btnAbort_Click(object sender, EventArgs e)
         {
+            // A paused export is resumed first, as a suspended thread cannot be aborted.
+            if ((ExportingThread.ThreadState & ThreadState.Suspended) != 0)
+                ExportingThread.Resume();
             ExportingThread.Abort();
             if (CreateLogs)
             {
@@ -108,7 +111,7 @@ namespace PrineRex
                 {
                     if (Root.Text.Replace(".nsf", "").Contains("names"))
                     {
-                        string contactpath = DestinationPath + "\\" + Root.Text.TrimEnd(nsf);
+                        string contactpath = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Root.Text);
                         if (!Directory.Exists(contactpath))
                             Directory.CreateDirectory(contactpath);
                         foreach (TreeNode Node in Root.Nodes)
@@ -138,6 +141,11 @@ namespace PrineRex
                     }
                     return;
                 }
+                if (CreateLogs)
+                {
+                    using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
+                        logwriter.WriteLine(DateTime.Now + "::Exporting Contacts Finished!");
+                }
                 this.Invoke((MethodInvoker)(() => DialogResult = DialogResult.OK));
                 return;
             }
@@ -160,14 +168,14 @@ namespace PrineRex
                         if (Node.Text.Contains("Calendar"))
                         {
                             NSFInfo Folderinfo = (NSFInfo)Root.Tag;
-                            string CalendarFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Folderinfo.File.TrimEnd(nsf));
+                            string CalendarFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Folderinfo.File);
                             if (!Directory.Exists(CalendarFolder))
                                 Directory.CreateDirectory(CalendarFolder);
 
                             ExportCalendar(Node, CalendarFolder);
+                            nsfcount++;
                         }
                     }
-                    nsfcount++;
                 }
                 if (nsfcount <= 0)
                 {
@@ -217,7 +225,7 @@ namespace PrineRex
                 }));
                 foreach (TreeNode Root in PstTree.Nodes)
                 {
-                    string rootFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Root.Text.TrimEnd(nsf));
+                    string rootFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Root.Text);
                     Directory.CreateDirectory(rootFolder);
 
                     foreach (TreeNode Node in Root.Nodes)
@@ -303,8 +311,14 @@ namespace PrineRex
                             folderitemscount++;
                             curdoc = folderInfo.GetNextDocument(curdoc);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            if (CreateLogs)
+                            {
+                                using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
+                                    logwriter.WriteLine(DateTime.Now + ":: File Path : " + serachinfo.File
+                                    + ", Folder : " + folderName + ", Message Index : " + folderitemscount.ToString() + ", Error : " + ex.Message);
+                            }
                             curdoc = folderInfo.GetNextDocument(curdoc);
                         }
                     }
@@ -319,7 +333,8 @@ namespace PrineRex
                     ExportContacts(childNode, folderPath);
                 }
             }
-            if (Node.Nodes.Count > 0)
+            // Folders and To do's have had their children exported above.
+            if (Node.Nodes.Count > 0 && !folderName.Equals("Folders") && !folderName.Equals("To do's"))
             {
                 foreach (TreeNode childNode in Node.Nodes)
                 {
@@ -394,7 +409,8 @@ namespace PrineRex
                     ExportCalendar(childNode, folderPath);
                 }
             }
-            if (Node.Nodes.Count > 0)
+            // Folders and To do's have had their children exported above.
+            if (Node.Nodes.Count > 0 && !folderName.Equals("Folders") && !folderName.Equals("To do's"))
             {
                 foreach (TreeNode childNode in Node.Nodes)
                 {
@@ -476,7 +492,7 @@ namespace PrineRex
                             {
                                 message = NSF.ToMapiMessage(curdoc);
                             }
-                            var subject = message.Subject;
+                            var subject = folderInfo.IsCalendar ? calendar.Subject : message.Subject;
                             if (subject == "" || subject == null)
                                 subject = "(no subject)";
                             else
@@ -795,7 +811,7 @@ namespace PrineRex
                 case "rtf":
                     StreamWriter strw = new StreamWriter(new FileStream(AppendFileNumberIfExists(path + ".rtf", ".rtf"), FileMode.Create));
                     strw.Write(Msg.Body);
-                    strw.Flush();
+                    strw.Close();
                     break;
                 default:
                     Msg.Save(AppendFileNumberIfExists(path + ".eml", ".eml"), Aspose.Email.SaveOptions.DefaultEml); break;
@@ -817,7 +833,7 @@ namespace PrineRex
                 case "rtf":
                     StreamWriter strw = new StreamWriter(new FileStream(AppendFileNumberIfExists(path + ".rtf", ".rtf"), FileMode.Create));
                     strw.Write(Msg.Body);
-                    strw.Flush();
+                    strw.Close();
                     break;
                 default:
                     Msg.Save(AppendFileNumberIfExists(path + ".msg", ".msg"), Aspose.Email.SaveOptions.DefaultMsg); break;

@@ -24,6 +24,7 @@ namespace Aspose.Email.Mapi
         public string Surname { get; set; }
         public string Nickname { get; set; }
         public string Initials { get; set; }
+        public string MiddleName { get; set; }
     }
 
     public class ContactProfession
@@ -132,6 +133,7 @@ namespace Aspose.Email.Mapi
             item.SurName = NameInfo.Surname;
             item.NickName = NameInfo.Nickname;
             item.Initials = NameInfo.Initials;
+            item.MiddleName = NameInfo.MiddleName;
             item.CompanyMain = new MsgKit.ContactCompanyMain { Name = ProfessionalInfo.CompanyName };
             item.Title = ProfessionalInfo.Title;
             item.DepartmentName = ProfessionalInfo.DepartmentName;
@@ -165,6 +167,7 @@ namespace Aspose.Email.Mapi
             contact.NameInfo.Surname = c.SurName;
             contact.NameInfo.Nickname = msg.GetMapiProperty("3A4F") as string;
             contact.NameInfo.Initials = c.Initials;
+            contact.NameInfo.MiddleName = c.MiddleName;
             contact.ProfessionalInfo.CompanyName = c.Company;
             contact.ProfessionalInfo.Title = c.Function;
             contact.ProfessionalInfo.DepartmentName = c.Department;
@@ -211,7 +214,7 @@ namespace Aspose.Email.Mapi
             List<string> lines = new List<string> { "BEGIN:VCARD", "VERSION:3.0" };
             Action<string, string> add = (name, value) => { if (!string.IsNullOrEmpty(value)) lines.Add(name + ":" + value); };
             add("FN", Escape(NameInfo.DisplayName ?? string.Join(" ", new[] { NameInfo.GivenName, NameInfo.Surname }.Where(s => !string.IsNullOrEmpty(s)))));
-            lines.Add("N:" + Escape(NameInfo.Surname) + ";" + Escape(NameInfo.GivenName) + ";;;");
+            lines.Add("N:" + Escape(NameInfo.Surname) + ";" + Escape(NameInfo.GivenName) + ";" + Escape(NameInfo.MiddleName) + ";;");
             add("NICKNAME", Escape(NameInfo.Nickname));
             if (!string.IsNullOrEmpty(ProfessionalInfo.CompanyName) || !string.IsNullOrEmpty(ProfessionalInfo.DepartmentName))
             {

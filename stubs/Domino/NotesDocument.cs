@@ -43,7 +43,7 @@ namespace Domino
         public object[] GetItemValue(string name)
         {
             NotesItem item = GetFirstItem(name);
-            return item == null ? new string[] { "" } : item.Values;
+            return item == null ? new object[] { "" } : item.Values;
         }
 
         public NotesItem GetFirstItem(string name)
@@ -87,8 +87,8 @@ namespace Domino
         }
 
         /// <summary>
-        /// Text and text lists give a string[]; numbers a double and dates a DateTime in an
-        /// object[]; rich text its text; a $FILE item the names of its files.
+        /// An object[], as Notes gives: text and text lists their strings, numbers a double and
+        /// dates a DateTime; rich text its text; a $FILE item the names of its files.
         /// </summary>
         public object[] Values
         {
@@ -97,15 +97,14 @@ namespace Domino
                 XmlElement value = element.ChildNodes.OfType<XmlElement>().FirstOrDefault();
                 if (value == null)
                 {
-                    return new string[] { "" };
+                    return new object[] { "" };
                 }
                 if (value.LocalName == "object")
                 {
-                    return value.GetElementsByTagName("file").OfType<XmlElement>().Select(f => f.GetAttribute("name")).ToArray();
+                    return value.GetElementsByTagName("file").OfType<XmlElement>().Select(f => (object)f.GetAttribute("name")).ToArray();
                 }
                 XmlElement[] parts = value.LocalName.EndsWith("list") ? value.ChildNodes.OfType<XmlElement>().ToArray() : new[] { value };
-                object[] values = parts.Select(Convert).ToArray();
-                return values.All(v => v is string) ? values.Cast<string>().ToArray() : values;
+                return parts.Select(Convert).ToArray();
             }
         }
 

@@ -20,12 +20,6 @@ namespace Domino
         ENC_IDENTITY_BINARY
     }
 
-    public enum SEARCH_PATH
-    {
-        SEARCH_DEPTH,
-        SEARCH_BREADTH
-    }
-
     public class NotesMIMEEntity
     {
         private readonly NotesMIMEEntity parent;
@@ -105,25 +99,10 @@ namespace Domino
             return children.FirstOrDefault();
         }
 
-        /// <summary>
-        /// With SEARCH_DEPTH the first child comes first; then the next sibling, else the next
-        /// sibling of the nearest ancestor that has one; null at the end.
-        /// </summary>
-        public NotesMIMEEntity GetNextEntity(SEARCH_PATH path)
+        /// <summary>The next entity with the same parent; null after the last one.</summary>
+        public NotesMIMEEntity GetNextSibling()
         {
-            if (path == SEARCH_PATH.SEARCH_DEPTH && children.Count > 0)
-            {
-                return children[0];
-            }
-            for (NotesMIMEEntity entity = this; entity.parent != null; entity = entity.parent)
-            {
-                int next = entity.parent.children.IndexOf(entity) + 1;
-                if (next < entity.parent.children.Count)
-                {
-                    return entity.parent.children[next];
-                }
-            }
-            return null;
+            return parent == null ? null : parent.children.ElementAtOrDefault(parent.children.IndexOf(this) + 1);
         }
 
         /// <summary>Re-encodes the body (base64 or identity) and sets its header to match.</summary>

@@ -19,6 +19,18 @@ namespace Tests
             return new NotesSession().GetDatabase("", Path.Combine(Samples, db), false).GetView(view);
         }
 
+        private const string FileItem = "<item name=\"$FILE\"><object><file name=\"r.bin\"><filedata>AAEC/w==</filedata></file></object></item>";
+
+        /// <summary>Checks that the message, written as .eml, holds FileItem's file and nothing else.</summary>
+        private static void AssertHoldsFileItem(MapiMessage message)
+        {
+            var part = (MimeKit.MimePart)ReadEml(message).Attachments.Single();
+            var data = new MemoryStream();
+            part.Content.DecodeTo(data);
+            Assert.Equal("r.bin", part.FileName);
+            Assert.Equal(new byte[] { 0, 1, 2, 255 }, data.ToArray());
+        }
+
         private static Storage.Message ReadMsg(Action<string> save)
         {
             string path = Path.Combine(TempDir(), "item.msg");
@@ -151,15 +163,11 @@ namespace Tests
         [Fact]
         public void ExchangeTaskKeepsAttachmentBytes()
         {
-            var task = nsf.ToMapiETask(Doc(Item("Subject", "Report") + "<item name=\"$FILE\"><object><file name=\"r.bin\"><filedata>AAEC/w==</filedata></file></object></item>"));
+            var task = nsf.ToMapiETask(Doc(Item("Subject", "Report") + FileItem));
             Assert.Equal("Report", task.Subject);
             var mail = new Aspose.Email.MailMessage();
             mail.AddAttachment(task.Attachments.Single());
-            var part = (MimeKit.MimePart)ReadEml(MapiMessage.FromMailMessage(mail)).Attachments.Single();
-            var data = new MemoryStream();
-            part.Content.DecodeTo(data);
-            Assert.Equal("r.bin", part.FileName);
-            Assert.Equal(new byte[] { 0, 1, 2, 255 }, data.ToArray());
+            AssertHoldsFileItem(MapiMessage.FromMailMessage(mail));
         }
 
         [Fact]
@@ -175,12 +183,7 @@ namespace Tests
         [Fact]
         public void ItemMailCarriesItsFileAttachments()
         {
-            MapiMessage msg = nsf.ToMapiMessage(Doc(Item("Subject", "x") + "<item name=\"$FILE\"><object><file name=\"r.bin\"><filedata>AAEC/w==</filedata></file></object></item>"));
-            var part = (MimeKit.MimePart)ReadEml(msg).Attachments.Single();
-            var data = new MemoryStream();
-            part.Content.DecodeTo(data);
-            Assert.Equal("r.bin", part.FileName);
-            Assert.Equal(new byte[] { 0, 1, 2, 255 }, data.ToArray());
+            AssertHoldsFileItem(nsf.ToMapiMessage(Doc(Item("Subject", "x") + FileItem)));
         }
 
         [Fact]

@@ -81,6 +81,8 @@ namespace PrineRex
             if ((ExportingThread.ThreadState & ThreadState.Suspended) != 0)
                 ExportingThread.Resume();
             ExportingThread.Abort();
+            // The worker closes its log writer as it unwinds; wait for it before this handler writes to the same log.
+            ExportingThread.Join();
             if (CreateLogs)
             {
                 using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))

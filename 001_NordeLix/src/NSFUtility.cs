@@ -53,10 +53,20 @@ namespace NordeLix
                 {
                     ba.AddRange(System.Convert.FromBase64String(sa[3]));
                 }
-                for (int i = 0; sa[2].ToUpper() == "Q" && i < sa[3].Length; i++)
+                else if (sa[2].ToUpper() == "Q")
                 {
-                    ba.Add(sa[3][i] == '=' ? System.Convert.ToByte(sa[3].Substring(i + 1, 2), 16) : (byte)sa[3][i]);
-                    i += sa[3][i] == '=' ? 2 : 0;
+                    for (int i = 0; i < sa[3].Length; i++)
+                    {
+                        if (sa[3][i] == '=')
+                        {
+                            ba.Add(System.Convert.ToByte(sa[3].Substring(i + 1, 2), 16));
+                            i += 2;
+                        }
+                        else
+                        {
+                            ba.Add((byte)sa[3][i]);
+                        }
+                    }
                 }
                 string s = enconv.GetString(ba.ToArray());
                 strHeaderValue = strHeaderValue.Replace(m.Value, s);

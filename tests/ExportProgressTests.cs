@@ -153,7 +153,8 @@ namespace Tests
         {
             string root = Run((form, output) =>
             {
-                Form warning = WaitFor(() => Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Text == "Warning"));
+                // Only a shown warning is closed, not one that is still opening or one left from an earlier run.
+                Form warning = WaitFor(() => Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Text == "Warning" && f.Visible));
                 warning.Invoke((MethodInvoker)(() => warning.Close()));
             }, option, "msg", "Subject", Path.Combine(Samples, database), "--logs");
             Assert.Contains(text, File.ReadAllText(Directory.GetFiles(root, "*.log").Single()));

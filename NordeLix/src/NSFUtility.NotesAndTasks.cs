@@ -2,10 +2,7 @@ using System;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
-using System.Data;
-using System.Resources;
 
-using Aspose;
 using Aspose.Email;
 
 using Domino;
@@ -157,7 +154,6 @@ namespace NordeLix
 						}
 						if (tmpitem.Name == "ActualCompletionDate")
 						{
-						var comp=tmpitem.Text;
 						tasks.Status = MapiTaskStatus.Completed;
 						}
 						if (tmpitem.Name == "Body")
@@ -218,7 +214,6 @@ namespace NordeLix
                 }
                 if (tmpitem.Name == "ActualCompletionDate")
                 {
-                  var comp = tmpitem.Text;
                   tasks.Status = MapiTaskStatus.Completed;
                 }
                 if (tmpitem.Name == "Body")
@@ -288,7 +283,6 @@ namespace NordeLix
             }
             if (tmpitem.Name == "ActualCompletionDate")
             {
-              var comp = tmpitem.Text;
               tasks.Status = MapiTaskStatus.Completed;
             }
             if (tmpitem.Name == "Body")
@@ -333,12 +327,11 @@ namespace NordeLix
 					// Every converted server task gets this fixed status, whatever the source
 					// says.
 					eTask.Status = ExchangeTaskStatus.WaitingOnOthers;
-					ExchangeTask etask = eTask;
 					foreach (MapiAttachment attachment in tasks.Attachments)
 					{
-						etask.Attachments.Add(new Aspose.Email.Attachment(new MemoryStream(attachment.Content), attachment.DisplayName));
+						eTask.Attachments.Add(new Aspose.Email.Attachment(new MemoryStream(attachment.Content), attachment.DisplayName));
 					}
-					return etask;
+					return eTask;
 				}
 				
 				/// <summary>
@@ -350,8 +343,6 @@ namespace NordeLix
         {
             if (obj == null) return "";
 
-            Type objType = obj.GetType();
-
             return ((object[])obj)[0].ToString();
         }
         /// <summary>
@@ -362,10 +353,6 @@ namespace NordeLix
         {
             if (o == null) return "";
 
-            Type objType = o.GetType();
-
-
-
             return ((object[])o)[i].ToString();
 
         }
@@ -374,18 +361,18 @@ namespace NordeLix
 				/// Input that is not valid Base64 throws FormatException. The decoded bytes are
 				/// read as UTF-8.
 				/// </summary>
-				private string Base64Decode(string i)
+				private string Base64Decode(string text)
 				{
-					byte[] o = Convert.FromBase64String(i);
-					return Encoding.UTF8.GetString(o);
+					byte[] bytes = Convert.FromBase64String(text);
+					return Encoding.UTF8.GetString(bytes);
 				}
 				
-				private string CleanInput(string i)
+				private string CleanInput(string text)
 				{
 					// The lazy match removes each tag on its own and can span line breaks. For
 					// example "<b>a</b>\\b" becomes "ab" once the backslashes are also stripped.
-					Regex o = new Regex(@"<(.|\n)*?>", RegexOptions.IgnoreCase);
-					return o.Replace(i, string.Empty).Replace(@"\", string.Empty);
+					Regex tags = new Regex(@"<(.|\n)*?>", RegexOptions.IgnoreCase);
+					return tags.Replace(text, string.Empty).Replace(@"\", string.Empty);
 				}
 				
 				/// <summary>

@@ -20,7 +20,7 @@ namespace NordeLix
         private MapiMessage ConvertNotesMessage(Domino.NotesDocument notesMsg)
         {
             MapiMessage mapiMsg = new MapiMessage();
-            MailMessage mialMsg = new MailMessage();
+            MailMessage mailMsg = new MailMessage();
             try
             {
                 Session.ConvertMime = false;
@@ -180,9 +180,9 @@ namespace NordeLix
                     {
                         foreach (XmlNode data in dataNode.ChildNodes)
                         {
-                            // HTML is produced by HtmlFromDxl for every child of each notedata
+                            // HTML is produced by HtmlFromRichText for every child of each notedata
                             // element and appended in document order.
-                            msgFormat += ExtractDataAttribute(data);
+                            msgFormat += HtmlFromRichText(data);
                         }
                         msgFormat = msgFormat.Replace("<br />", "<br/>");
                     }
@@ -219,7 +219,7 @@ namespace NordeLix
                 			// image/gif, image/jpeg or image/bmp.
                 			LinkedResource img = new LinkedResource(memstr, "image/" + resource.type);
                 			img.ContentId = resource.contentID;
-                			mialMsg.LinkedResources.Add(img);
+                			mailMsg.LinkedResources.Add(img);
                 		}
                 		catch (Exception e)
                 		{ }
@@ -237,12 +237,12 @@ namespace NordeLix
                 		// A customdata element with no name attribute is not a Body one.
                 		if (CGNode.Attributes.GetNamedItem("name") != null && CGNode.Attributes.GetNamedItem("name").InnerText == "Body")
                 		{
-                			imageNode += CorrectString(CGNode.FirstChild.InnerXml + "<richtext/>");
+                			imageNode += RemoveXmlns(CGNode.FirstChild.InnerXml + "<richtext/>");
                 		}
                 	}
                 	// lstResource is overwritten here, so images that were already linked above
                 	// are not added a second time by this loop.
-                	lstResource = CorrectMethod(imageNode);
+                	lstResource = ReadImageResources(imageNode);
 
                 	foreach (ResItem resource in lstResource)
                 	{
@@ -252,16 +252,16 @@ namespace NordeLix
                 			MemoryStream memstr = new MemoryStream(buffer);
                 			LinkedResource img = new LinkedResource(memstr, "image/" + resource.type);
                 			img.ContentId = resource.contentID;
-                			mialMsg.LinkedResources.Add(img);
+                			mailMsg.LinkedResources.Add(img);
                 		}
                 		catch (Exception e)
                 		{ }
                 	}
                 }
 
-                // The DXL namespace string is handed to CorrectString along with the HTML, which
+                // The DXL namespace string is handed to RemoveXmlns along with the HTML, which
                 // drops its declarations from the nodes copied out of the DXL.
-                mialMsg.HtmlBody = CorrectString(msgFormat, "http://www.lotus.com/dxl");
+                mailMsg.HtmlBody = RemoveXmlns(msgFormat, "http://www.lotus.com/dxl");
                 #endregion
 
                 #region Bcc
@@ -343,7 +343,7 @@ namespace NordeLix
                         }
 
                     }
-                    mialMsg.Bcc = cc;
+                    mailMsg.Bcc = cc;
                 }
                 catch (System.Exception ex)
                 { }
@@ -418,7 +418,7 @@ namespace NordeLix
                         }
 
                     }
-                    mialMsg.CC = cc;
+                    mailMsg.CC = cc;
                 }
                 catch (System.Exception ex)
                 { }
@@ -432,11 +432,11 @@ namespace NordeLix
 
                     if (notesMsg.GetFirstItem("Subject") != null)
                     {
-                        mialMsg.Subject = this.DisplayString(notesMsg.GetItemValue("Subject"));
+                        mailMsg.Subject = this.DisplayString(notesMsg.GetItemValue("Subject"));
                     }
                     else
                     {
-                        mialMsg.Subject = string.Empty;
+                        mailMsg.Subject = string.Empty;
                     }
                 }
                 catch (System.Exception ex)
@@ -468,7 +468,7 @@ namespace NordeLix
                             From = From.Replace("CN=", string.Empty).Replace("|", "");
                         }
                     }
-                    mialMsg.From = From;
+                    mailMsg.From = From;
                 }
                 catch (System.Exception ex)
                 { }
@@ -544,17 +544,17 @@ namespace NordeLix
                         }
 
                     }
-                    mialMsg.To = To;
+                    mailMsg.To = To;
 
                     try
                     {
-                        mialMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
+                        mailMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
                     }
                     catch (System.Exception e)
                     {
                         // DeliveredDate is used only when PostedDate cannot be converted to a
                         // date.
-                        mialMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("DeliveredDate")));
+                        mailMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("DeliveredDate")));
                     }
                 }
                 catch (System.Exception ex)
@@ -566,7 +566,7 @@ namespace NordeLix
                 {
                     // The date is set again from PostedDate. If this fails, the value set inside
                     // the To section stays in place.
-                    mialMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
+                    mailMsg.Date = Convert.ToDateTime(this.DisplayString(notesMsg.GetItemValue("PostedDate")));
                 }
                 catch (System.Exception ex)
                 {
@@ -596,7 +596,7 @@ namespace NordeLix
                                         // memory under its cleaned name, then the file is deleted.
                                         fileName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                                         embedObj.ExtractFile(fileName);
-                                        mialMsg.AddAttachment(new Attachment(new MemoryStream(File.ReadAllBytes(fileName)), CorrectString(embedObj.Name, "http://www.lotus.com/dxl")));
+                                        mailMsg.AddAttachment(new Attachment(new MemoryStream(File.ReadAllBytes(fileName)), RemoveXmlns(embedObj.Name, "http://www.lotus.com/dxl")));
                                         File.Delete(fileName);
                                     }
                                     catch (Exception ex)
@@ -605,10 +605,10 @@ namespace NordeLix
                             }
                         }
                     }
-                    // The conversion must happen before mialMsg is disposed in the finally block.
+                    // The conversion must happen before mailMsg is disposed in the finally block.
                     // Attachments and linked images have to be in place by this point.
-                    mapiMsg = MapiMessage.FromMailMessage(mialMsg);
-                    if (mialMsg.Attachments.Count > 0)
+                    mapiMsg = MapiMessage.FromMailMessage(mailMsg);
+                    if (mailMsg.Attachments.Count > 0)
                     {
                         // MSGFLAG_HASATTACH is set only when at least one attachment extracted
                         // successfully.
@@ -641,7 +641,7 @@ namespace NordeLix
             }
             finally
             {
-                mialMsg.Dispose();
+                mailMsg.Dispose();
             }
             return mapiMsg;
         }
@@ -649,7 +649,7 @@ namespace NordeLix
         /// <summary>
         /// Returns text without the declarations xmlns="ns" that nodes copied out of the DXL carry.
         /// </summary>
-        private string CorrectString(string text, string ns)
+        private string RemoveXmlns(string text, string ns)
         {
             return text.Replace(" xmlns=\"" + ns + "\"", string.Empty);
         }
@@ -657,7 +657,7 @@ namespace NordeLix
         /// <summary>
         /// Returns text without any xmlns declaration.
         /// </summary>
-        private string CorrectString(string text)
+        private string RemoveXmlns(string text)
         {
             return System.Text.RegularExpressions.Regex.Replace(text, "\\s+xmlns(:\\w+)?=\"[^\"]*\"", string.Empty);
         }
@@ -666,7 +666,7 @@ namespace NordeLix
         /// Reads the cleaned customdata fragment and gives one ResItem for each gif, jpeg, png or
         /// bmp element in it, numbered in the order they stand.
         /// </summary>
-        private List<ResItem> CorrectMethod(string fragment)
+        private List<ResItem> ReadImageResources(string fragment)
         {
             List<ResItem> items = new List<ResItem>();
             XmlDocument doc = new XmlDocument();

@@ -16,7 +16,7 @@ namespace NordeLix
         /// Extracts html from the data, text and table nodes of a rich text xml node.
         /// </summary>
         /// <returns>string</returns>
-        private string ExtractDataAttribute(XmlNode Nod)
+        private string HtmlFromRichText(XmlNode Nod)
         {
             // Builds HTML from one rich-text XML node. It recurses through "body" and "html"
             // containers, and their children's output is joined in document order. Nodes with any
@@ -34,7 +34,7 @@ namespace NordeLix
                 // yields an empty string.
                 foreach (XmlNode child in Nod.ChildNodes)
                 {
-                    html += ExtractDataAttribute(child);
+                    html += HtmlFromRichText(child);
 
                 }
             }
@@ -42,7 +42,7 @@ namespace NordeLix
             {
                 foreach (XmlNode child in Nod.ChildNodes)
                 {
-                    html += ExtractDataAttribute(child);
+                    html += HtmlFromRichText(child);
                 }
 
             }
@@ -60,8 +60,8 @@ namespace NordeLix
             }
             else if (Nod.Name == "table")
             {
-                // TableFormola closes the table itself.
-                html = html + TableFormola(Nod);
+                // HtmlFromTable closes the table itself.
+                html = html + HtmlFromTable(Nod);
 
             }
 
@@ -72,7 +72,7 @@ namespace NordeLix
         /// Generate html table format based on table properties.
         /// </summary>
         /// <returns>string</returns>
-        private string TableFormola(XmlNode Nod)
+        private string HtmlFromTable(XmlNode Nod)
         {
             // Turns a "table" node into an HTML table. Each "tablecell" child becomes one row, and
             // each "body" inside that cell becomes one column cell.
@@ -86,13 +86,13 @@ namespace NordeLix
 
             // Reads column widths from the "tablecolumn" children in the order they appear. A
             // column without a width attribute is recorded as "0".
-            List<string> colorlst = new List<string>();
+            List<string> columnWidths = new List<string>();
             foreach (XmlNode column in trnodes)
             {
                 if (column.Name == "tablecolumn")
                 {
                     XmlNode att = column.Attributes.GetNamedItem("width");
-                    colorlst.Add(att != null ? att.Value : "0");
+                    columnWidths.Add(att != null ? att.Value : "0");
 
                 }
             }
@@ -175,7 +175,7 @@ namespace NordeLix
                                 html = html + "<td style='" + Style + "'>";
                                 // The cell content is converted recursively, so a nested table
                                 // inside a cell goes back through the table path.
-                                html = html + ExtractDataAttribute(Child);
+                                html = html + HtmlFromRichText(Child);
                                 html += "</td>";
                             }
                         }

@@ -28,7 +28,7 @@ namespace NordeLix
             catch (Exception) { }
             try
             {
-                mapicalendar.Subject = this.CorrectString(Mail.GetFirstItem(StringDecryptor.ENCRYPT(new byte[] { 46, 21, 106, 244, 222, 212, 221, 190, 193, 202, 235, 228, 242, 215, 205, 131 }, new byte[] { 189, 114, 57 })).Text, StringDecryptor.ENCRYPT(new byte[] { 140, 83, 52, 136, 169, 149, 160, 146, 164, 177, 208, 223, 211, 214, 174, 134 }, new byte[] { 207, 52, 84, 243, 154, 185, 175 }));
+                mapicalendar.Subject = this.RemoveXmlns(Mail.GetFirstItem(StringDecryptor.ENCRYPT(new byte[] { 46, 21, 106, 244, 222, 212, 221, 190, 193, 202, 235, 228, 242, 215, 205, 131 }, new byte[] { 189, 114, 57 })).Text, StringDecryptor.ENCRYPT(new byte[] { 140, 83, 52, 136, 169, 149, 160, 146, 164, 177, 208, 223, 211, 214, 174, 134 }, new byte[] { 207, 52, 84, 243, 154, 185, 175 }));
             }
             catch (Exception)
             {
@@ -54,7 +54,7 @@ namespace NordeLix
             mapicalendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD);
             // A start date still at its default means the direct text read above failed or was
             // empty. The dates are then taken from the item's value list, and for repeating
-            // entries the shared "body" counter picks which occurrence this document gets.
+            // entries the shared calendarOccurrences counter picks which occurrence this document gets.
             if (mapicalendar.StartDate == default(DateTime))
             {
                 // A date that does not convert leaves StartDate and EndDate where they are.
@@ -62,7 +62,7 @@ namespace NordeLix
                 {
                     string list = string.Empty;
                     object[] values = (object[])Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 179, 213, 159, 214, 121, 30, 9, 78, 116, 49, 9, 7, 52, 70, 102, 40, 54, 2, 111, 129, 95, 168, 123, 252, 158, 252, 139, 205, 163, 116, 77, 207, 185, 226 }, new byte[] { 208, 189, 234, 187, 22, 127, 117, 32, 20, 67, 97, 101, 80, 46 }));
-                    if ((string)this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 68, 229, 113, 8, 136, 72, 170, 20, 181, 45, 50, 23, 110, 131, 190 }, new byte[] { 205, 91, 254, 216, 222, 213, 188 }))) == StringDecryptor.ENCRYPT(new byte[] { 158, 94, 48, 41, 76, 34, 185, 110, 229, 139, 75, 127, 139, 4, 191, 208 }, new byte[] { 55, 40, 83, 12, 32, 82, 107, 140 }))
+                    if (this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 170, 68, 229, 113, 8, 136, 72, 170, 20, 181, 45, 50, 23, 110, 131, 190 }, new byte[] { 205, 91, 254, 216, 222, 213, 188 }))) == StringDecryptor.ENCRYPT(new byte[] { 158, 94, 48, 41, 76, 34, 185, 110, 229, 139, 75, 127, 139, 4, 191, 208 }, new byte[] { 55, 40, 83, 12, 32, 82, 107, 140 }))
                     {
                         // The key is the subject plus every value of the list item joined without
                         // separators, so documents with the same subject and the same list share one
@@ -71,20 +71,20 @@ namespace NordeLix
                         // If the key was seen before, its count is used as the index into the
                         // multi-valued start and end items. For example, the second document with a
                         // given key reads index 1, and the third reads index 2.
-                        if (body.Contains(mapicalendar.Subject + list))
+                        if (calendarOccurrences.Contains(mapicalendar.Subject + list))
                         {
-                            mapicalendar.StartDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 })), (int)body[mapicalendar.Subject + list]));
-                            mapicalendar.EndDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 })), (int)body[mapicalendar.Subject + list]));
+                            mapicalendar.StartDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 })), (int)calendarOccurrences[mapicalendar.Subject + list]));
+                            mapicalendar.EndDate = Convert.ToDateTime(this.DisplayStringByIndex(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 })), (int)calendarOccurrences[mapicalendar.Subject + list]));
 
                             // Increment only after both dates are read, so the index used above
                             // matches the number of earlier documents with this key.
-                            body[mapicalendar.Subject + list] = (int)body[mapicalendar.Subject + list] + 1;
+                            calendarOccurrences[mapicalendar.Subject + list] = (int)calendarOccurrences[mapicalendar.Subject + list] + 1;
                         }
                         else
                         {
                             // The first document with a key stores 1, so the next one reads index 1,
                             // and this one takes the value as a whole string.
-                            body.Add(mapicalendar.Subject + list, 1);
+                            calendarOccurrences.Add(mapicalendar.Subject + list, 1);
                             mapicalendar.StartDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 177, 69, 42, 5, 85, 119, 63, 221, 155, 132, 206, 202, 223, 141, 195, 82 }, new byte[] { 227, 48, 76, 113, 33, 18, 175 }))));
                             mapicalendar.EndDate = Convert.ToDateTime(this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 96, 39, 54, 244, 120, 79, 112, 109, 31, 112, 234, 51, 150, 212, 16, 79 }, new byte[] { 18, 85, 90, 135, 28, 49, 31 }))));
                         }
@@ -134,16 +134,16 @@ namespace NordeLix
 
             }
             string SenderName = string.Empty;
-            string ConvattedString = this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 81, 155, 15, 32, 184, 47, 177, 84, 81, 114, 181, 135, 200, 111, 230, 177, 88, 6, 210, 215, 206, 53, 194 }, new byte[] { 226, 53, 171, 85, 129, 67, 255, 94, 57 })));
+            string convertedString = this.DisplayString(Mail.GetItemValue(StringDecryptor.ENCRYPT(new byte[] { 81, 155, 15, 32, 184, 47, 177, 84, 81, 114, 181, 135, 200, 111, 230, 177, 88, 6, 210, 215, 206, 53, 194 }, new byte[] { 226, 53, 171, 85, 129, 67, 255, 94, 57 })));
             // The cleanup replacements run only when the first marker is present. Otherwise the
             // value is appended to the subject unchanged.
-            if (ConvattedString.Contains(StringDecryptor.ENCRYPT(new byte[] { 70, 253 }, new byte[] { 248, 213, 242 })))
+            if (convertedString.Contains(StringDecryptor.ENCRYPT(new byte[] { 70, 253 }, new byte[] { 248, 213, 242 })))
             {
-                ConvattedString = ConvattedString.Replace(StringDecryptor.ENCRYPT(new byte[] { 70, 253 }, new byte[] { 248, 213, 242 }), string.Empty).Replace(StringDecryptor.ENCRYPT(new byte[] { 28, 188 }, new byte[] { 63, 208, 129 }), string.Empty).Replace(StringDecryptor.ENCRYPT(new byte[] { 184, 161, 8 }, new byte[] { 218, 128, 237 }), StringDecryptor.ENCRYPT(new byte[] { 64 }, new byte[] { 52 }));
+                convertedString = convertedString.Replace(StringDecryptor.ENCRYPT(new byte[] { 70, 253 }, new byte[] { 248, 213, 242 }), string.Empty).Replace(StringDecryptor.ENCRYPT(new byte[] { 28, 188 }, new byte[] { 63, 208, 129 }), string.Empty).Replace(StringDecryptor.ENCRYPT(new byte[] { 184, 161, 8 }, new byte[] { 218, 128, 237 }), StringDecryptor.ENCRYPT(new byte[] { 64 }, new byte[] { 52 }));
             }
             // This runs after the occurrence lookup above, which keys on the subject before this
             // suffix is added. Moving it earlier would change those keys.
-            mapicalendar.Subject = mapicalendar.Subject + StringDecryptor.ENCRYPT(new byte[] { 61, 195, 225, 224, 73, 92, 73, 36, 142, 221, 21, 11, 155, 31, 135, 6, 219, 214, 82, 83, 143, 214, 252 }, new byte[] { 81, 188 }) + ConvattedString + StringDecryptor.ENCRYPT(new byte[] { 99, 224, 173, 175 }, new byte[] { 118 });
+            mapicalendar.Subject = mapicalendar.Subject + StringDecryptor.ENCRYPT(new byte[] { 61, 195, 225, 224, 73, 92, 73, 36, 142, 221, 21, 11, 155, 31, 135, 6, 219, 214, 82, 83, 143, 214, 252 }, new byte[] { 81, 188 }) + convertedString + StringDecryptor.ENCRYPT(new byte[] { 99, 224, 173, 175 }, new byte[] { 118 });
             // Dates are converted to UTC only once every source has been tried. A date still at
             // its default is converted as well.
             mapicalendar.StartDate = mapicalendar.StartDate.ToUniversalTime();

@@ -51,32 +51,32 @@ namespace NordeLix
             catch (Exception exception3)
             {
             }
-            string email = Convert.ToString(DisplayString(Mail.GetItemValue("From")));
+            string email = DisplayString(Mail.GetItemValue("From"));
             if (email.Contains("CN="))
             {
                 // Example: "CN=Ann/OU=Sales/O=Org" becomes "Ann@Org": every OU part is dropped.
                 email = System.Text.RegularExpressions.Regex.Replace(email.Replace("CN=", string.Empty), "/OU=[^/]*", string.Empty).Replace("/O=", "@");
             }
             email=email.Replace('/','@');
-            string strb = Convert.ToString(DisplayString(Mail.GetItemValue("AppointmentType")));
+            string appointmentType = DisplayString(Mail.GetItemValue("AppointmentType"));
             // The appointment type is compared as text "1" to "4". Any other value, including a
             // missing one, becomes "Tentative".
-            if (strb == Convert.ToString((object)1))
+            if (appointmentType == "1")
             {
                 mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "Meeting", DateTime.Now, DateTime.Now);
             }
-            else if (strb == Convert.ToString((object)2))
+            else if (appointmentType == "2")
             {
                 mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "AllDayEvent", DateTime.Now, DateTime.Now);
                 mapiCalendar.IsAllDay = true;
             }
-            else if (strb == Convert.ToString((object)3))
+            else if (appointmentType == "3")
             {
                 // Only type "3" passes the organizer and the recipient list. The other types do
                 // not pass the collected recipients.
                 mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "Appointment", DateTime.Now, DateTime.Now, email, mapiRecipientCollection);
             }
-            else if (strb == Convert.ToString((object)4))
+            else if (appointmentType == "4")
             {
                 mapiCalendar = new MapiCalendar(string.Empty, string.Empty, "WorkingElsewhere", DateTime.Now, DateTime.Now);
             }
@@ -93,7 +93,7 @@ namespace NordeLix
                 {
                     // A minutes value that does not parse leaves the file parameter unset too.
                     mapiCalendar.ReminderDelta = int.Parse(DisplayString(Mail.GetItemValue("ReminderMinutes")));
-                    mapiCalendar.ReminderFileParameter = Convert.ToString(DisplayString(Mail.GetItemValue("ReminderFileName")));
+                    mapiCalendar.ReminderFileParameter = DisplayString(Mail.GetItemValue("ReminderFileName"));
                 }
                 catch (Exception) { }
             }
@@ -104,7 +104,7 @@ namespace NordeLix
             catch (Exception) { }
             try
             {
-                mapiCalendar.Uid = Convert.ToString(DisplayString(Mail.GetItemValue("CalendarUID")));
+                mapiCalendar.Uid = DisplayString(Mail.GetItemValue("CalendarUID"));
             }
             catch (Exception) { }
             try
@@ -119,12 +119,12 @@ namespace NordeLix
             catch (Exception) { }
             try
             {
-                mapiCalendar.Location = Convert.ToString(DisplayString(Mail.GetItemValue("Location")));
+                mapiCalendar.Location = DisplayString(Mail.GetItemValue("Location"));
             }
             catch (Exception) { }
             try
             {
-                mapiCalendar.Subject = CorrectString(Mail.GetFirstItem("Subject").Text, "All");           
+                mapiCalendar.Subject = RemoveXmlns(Mail.GetFirstItem("Subject").Text, "All");           
             }
             catch
             {
@@ -159,32 +159,32 @@ namespace NordeLix
                 // A date that does not convert leaves StartDate and EndDate where they are.
                 try
                 {
-                    string strC = string.Empty;
+                    string dayMask = string.Empty;
                     object[] days = (object[])Mail.GetItemValue("DayOfWeekMask");
                     // The by-occurrence lookup applies only when CalendarDateTime reads as "1".
                     // Otherwise the first dates are used directly.
-                    if (Convert.ToString(DisplayString(Mail.GetItemValue("CalendarDateTime"))) == Convert.ToString((object)1))
+                    if (DisplayString(Mail.GetItemValue("CalendarDateTime")) == "1")
                     {
                         foreach (object dd in days)
                         {
-                            strC += dd.ToString();
+                            dayMask += dd.ToString();
                         }
                         // Repeating entries share a key made of the subject plus the joined
                         // DayOfWeekMask values. For example, subject "Standup" with mask values 1 and
                         // 3 gives "Standup13". The stored count picks which occurrence's dates to use.
-                        if (dayFrequency.Contains(mapiCalendar.Subject + strC))
+                        if (mapiCalendarOccurrences.Contains(mapiCalendar.Subject + dayMask))
                         {
-                            mapiCalendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC])).ToUniversalTime();
-                            mapiCalendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)dayFrequency[mapiCalendar.Subject + strC])).ToUniversalTime();
+                            mapiCalendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)mapiCalendarOccurrences[mapiCalendar.Subject + dayMask])).ToUniversalTime();
+                            mapiCalendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)mapiCalendarOccurrences[mapiCalendar.Subject + dayMask])).ToUniversalTime();
                             // Advancing the count makes the next entry with the same key take the
                             // following occurrence.
-                            dayFrequency[mapiCalendar.Subject + strC] = (int)dayFrequency[mapiCalendar.Subject + strC] + 1;
+                            mapiCalendarOccurrences[mapiCalendar.Subject + dayMask] = (int)mapiCalendarOccurrences[mapiCalendar.Subject + dayMask] + 1;
                         }
                         else
                         {
                             // The first entry for a key takes the first dates and stores 1, so the
                             // next matching entry reads index 1.
-                            dayFrequency.Add(mapiCalendar.Subject + strC, 1);
+                            mapiCalendarOccurrences.Add(mapiCalendar.Subject + dayMask, 1);
                             mapiCalendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime"))).ToUniversalTime();
                             mapiCalendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime"))).ToUniversalTime();
                         }

@@ -93,7 +93,7 @@ namespace NordeLix
             catch (Exception ex) { }
             try { calendar.Location = DisplayString(Mail.GetItemValue("Location")); }
             catch (Exception ex) { }
-            try { calendar.Subject = CorrectString(Mail.GetFirstItem("Subject").Text, "\\-"); }
+            try { calendar.Subject = RemoveXmlns(Mail.GetFirstItem("Subject").Text, "\\-"); }
             catch (Exception ex) { }
             // Times are converted to UTC; if parsing fails, StartDate stays at its default value,
             // which the check below tests. The constructors above set it to now, so it is cleared.
@@ -105,36 +105,36 @@ namespace NordeLix
             calendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD);
 
             // When no start time came through, the dates are taken from the item arrays;
-            // recipientList, keyed by subject plus the joined EnteredDates, counts how many copies
-            // of a repeating entry have been seen so far.
+            // mapiCalendarItemOccurrences, keyed by subject plus the joined EnteredDates, counts
+            // how many copies of a repeating entry have been seen so far.
             if (calendar.StartDate == default(DateTime))
             {
                 // A date that does not convert leaves StartDate and EndDate where they are.
                 try
                 {
-                    string intiallist = string.Empty;
+                    string enteredDates = string.Empty;
 
                     Array dates = (Array)Mail.GetItemValue("EnteredDates");
 
                     if (DisplayString(Mail.GetItemValue("AllDayEvent")) == "0")
                     {
-                        foreach (object o in dates) { intiallist += o.ToString(); }
-                        if (recipientList.Contains(calendar.Subject + intiallist))
+                        foreach (object o in dates) { enteredDates += o.ToString(); }
+                        if (mapiCalendarItemOccurrences.Contains(calendar.Subject + enteredDates))
                         {
                             // The stored count picks which repeat instance to use: the first copy uses
                             // element 0 and stores 1, so the second copy reads element 1, the third
                             // element 2, and so on.
-                            calendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)recipientList[calendar.Subject + intiallist])).ToUniversalTime();
-                            calendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)recipientList[calendar.Subject + intiallist])).ToUniversalTime();
+                            calendar.StartDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("StartDateTime"), (int)mapiCalendarItemOccurrences[calendar.Subject + enteredDates])).ToUniversalTime();
+                            calendar.EndDate = Convert.ToDateTime(DisplayStringByIndex(Mail.GetItemValue("EndDateTime"), (int)mapiCalendarItemOccurrences[calendar.Subject + enteredDates])).ToUniversalTime();
                             // Advance the count only after both dates were read, so the next document
                             // with the same subject and dates takes the following instance.
-                            recipientList[calendar.Subject + intiallist] = (int)recipientList[calendar.Subject + intiallist] + 1;
+                            mapiCalendarItemOccurrences[calendar.Subject + enteredDates] = (int)mapiCalendarItemOccurrences[calendar.Subject + enteredDates] + 1;
                         }
                         else
                         {
                             // First time this subject and date list is seen: take the first instance
                             // and start the count at 1.
-                            recipientList.Add(calendar.Subject + intiallist, 1);
+                            mapiCalendarItemOccurrences.Add(calendar.Subject + enteredDates, 1);
                             calendar.StartDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("StartDateTime"))).ToUniversalTime();
                             calendar.EndDate = Convert.ToDateTime(DisplayString(Mail.GetItemValue("EndDateTime"))).ToUniversalTime();
                         }

@@ -14,9 +14,9 @@ namespace NordeLix
         private NotesSession Session;
         private Hashtable htHeaders = new Hashtable();
         // Repeat-occurrence counters of the calendar conversions, keyed by subject and dates.
-        private Hashtable recipientList = new Hashtable();
-        private Hashtable dayFrequency = new Hashtable();
-        private Hashtable body = new Hashtable();
+        private Hashtable mapiCalendarItemOccurrences = new Hashtable();
+        private Hashtable mapiCalendarOccurrences = new Hashtable();
+        private Hashtable calendarOccurrences = new Hashtable();
         /// <summary>
         /// Each character here pairs by position with the entry at the same index in replace_with,
         /// so both arrays must keep the same length and order.
@@ -167,7 +167,6 @@ namespace NordeLix
                     {
                     writer.WriteLine(strBody);
                     }
-                string strPreamble = entity.Preamble;
                 NotesMIMEEntity childEntity = entity.GetFirstChildEntity();
                 while (childEntity != null)
                     {
@@ -186,33 +185,25 @@ namespace NordeLix
             {
             try
                 {
-                string strBody2 = null;
-                string strBody1 = entity.ContentType;
+                string contentType = entity.ContentType;
                 string strHeaders = entity.Headers;
-                MIME_ENCODING Encoding = entity.Encoding;
                 // Raw binary content cannot be written as text, so it is re-encoded to base64
                 // first and the headers are read again to pick up the new
                 // Content-Transfer-Encoding.
-                if (Encoding == MIME_ENCODING.ENC_IDENTITY_BINARY)
+                if (entity.Encoding == MIME_ENCODING.ENC_IDENTITY_BINARY)
                     {
                     entity.EncodeContent(MIME_ENCODING.ENC_BASE64);
                     strHeaders = entity.Headers;
                     }
-                string strPreamble = entity.Preamble;
 
                 writer.Write(entity.BoundaryStart);
-                if (strBody2 != null && !strBody2.EndsWith("\r\n"))
-                    {
-                    writer.WriteLine(string.Empty);
-                    }
                 writer.WriteLine(strHeaders);
                 writer.WriteLine();
                 writer.Write(entity.ContentAsText);
                 // Only multipart entities carry children; for others the loop is skipped and only
                 // the end boundary follows the content.
-                if (strBody1.StartsWith("multi")) {
+                if (contentType.StartsWith("multi")) {
 
-                    string strPreamble2 = entity.Preamble;
                     Domino.NotesMIMEEntity childEntity = entity.GetFirstChildEntity();
                     while (childEntity != null)
                         {
@@ -242,7 +233,6 @@ namespace NordeLix
         public MapiMessage ToMapiMessage(NotesDocument Mail)
             {
 
-            MapiMessage map = new MapiMessage();
             MailMessage msg = new MailMessage();
 
             // ConvertMime must be false before GetMIMEEntity so Notes hands back the stored MIME

@@ -10,7 +10,7 @@ using static Tests.TestDb;
 
 namespace Tests
 {
-    /// <summary>Each job runs the program as its start joins it, then checks the files it wrote.</summary>
+    /// <summary>Each test runs the program through its start, then checks the files it wrote.</summary>
     public class ExportProgressTests
     {
         private static string Mail = Path.Combine(Samples, "mail.nsf");

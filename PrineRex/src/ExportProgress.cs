@@ -24,7 +24,7 @@ namespace PrineRex
         private PersonalStorage PST;
         private TLLInterface tlli = new TLLInterface(Properties.Resources.NSFtoMsgConverter, "YOUR_LICENSE_KEY", false);
         private NotesDatabase NSFDatabase = null;
-        private TreeView PstTree;
+        private TreeView DatabaseTree;
         private Thread ExportingThread = null;
         private string folderName;
         private string folderId;
@@ -32,7 +32,7 @@ namespace PrineRex
         private string DestinationPath;
         private string Format;
         private string NSFFilePath;
-        private string NammingConvention;
+        private string NamingConvention;
         private string Option;
         private bool SinglePST;
         private bool DateFilter; private DateTime DateFrom; private DateTime DateTo;
@@ -43,16 +43,15 @@ namespace PrineRex
         private NSFUtility NSF;
 
         //Array that contains the chars replaced in filenames
-        char[] ic = { '\\', '/', ':', '*', '?', (char)34, '<', '>', '|', '^', '`', '~', '?', (char)9, (char)10 };
-        char[] nsf = { (char)46, 'n', 's', 'f', 'N', 'S', 'F' };
+        char[] invalidFileNameChars = { '\\', '/', ':', '*', '?', '"', '<', '>', '|', '^', '`', '~', '?', '\t', '\n' };
         #endregion
         public ExportProgress(NotesSession session, TreeView tree, string nameconvention, string path, string option,
             string format, bool demo, bool datefilter, DateTime from, DateTime to, bool excludeall, bool logs)
         {
             InitializeComponent();
             Session = session;
-            PstTree = tree;
-            NammingConvention = nameconvention;
+            DatabaseTree = tree;
+            NamingConvention = nameconvention;
             DestinationPath = path;
             Option = option;
             Format = format;
@@ -63,10 +62,10 @@ namespace PrineRex
             CreateLogs = logs;
             NSF = new NSFUtility(session);
             DestinationPath += "\\NordeLix";
-            DirectoryInfo dr = Directory.CreateDirectory(DestinationPath);
+            DirectoryInfo destination = Directory.CreateDirectory(DestinationPath);
             if (CreateLogs)
             {
-                LogFilePath = dr.FullName + "/logs (" + DateTime.Now.ToLongTimeString().Replace(":", "").Replace("/", "") + " ).log";
+                LogFilePath = destination.FullName + "/logs (" + DateTime.Now.ToLongTimeString().Replace(":", "").Replace("/", "") + " ).log";
             }
         }
         #region
@@ -109,7 +108,7 @@ namespace PrineRex
                     using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
                         logwriter.WriteLine(DateTime.Now.ToString() + ":: Exporting Contacts...");
                 }
-                foreach (TreeNode Root in PstTree.Nodes)
+                foreach (TreeNode Root in DatabaseTree.Nodes)
                 {
                     if (Root.Text.Replace(".nsf", "").Contains("names"))
                     {
@@ -163,14 +162,14 @@ namespace PrineRex
                     using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
                         logwriter.WriteLine(DateTime.Now + ":: Exporting Calendar...");
                 }
-                foreach (TreeNode Root in PstTree.Nodes)
+                foreach (TreeNode Root in DatabaseTree.Nodes)
                 {
                     foreach (TreeNode Node in Root.Nodes)
                     {
                         if (Node.Text.Contains("Calendar"))
                         {
-                            NSFInfo Folderinfo = (NSFInfo)Root.Tag;
-                            string CalendarFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Folderinfo.File);
+                            NSFInfo rootInfo = (NSFInfo)Root.Tag;
+                            string CalendarFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(rootInfo.File);
                             if (!Directory.Exists(CalendarFolder))
                                 Directory.CreateDirectory(CalendarFolder);
 
@@ -225,15 +224,13 @@ namespace PrineRex
                     ProgressExport.Value = 1;
                     labelProgress.Text = "[ Starting Export to MSG ....]";
                 }));
-                foreach (TreeNode Root in PstTree.Nodes)
+                foreach (TreeNode Root in DatabaseTree.Nodes)
                 {
                     string rootFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Root.Text);
                     Directory.CreateDirectory(rootFolder);
 
                     foreach (TreeNode Node in Root.Nodes)
                     {
-                        NSFInfo Folderinfo2 = (NSFInfo)Node.Tag;
-
                         IsNodeSelected(Node);
                         if (IsNodesSelected)
                             ExportByFormat(Node, rootFolder);
@@ -243,7 +240,7 @@ namespace PrineRex
             else if (Option == "all")
             {
 
-                foreach (TreeNode Root in PstTree.Nodes)
+                foreach (TreeNode Root in DatabaseTree.Nodes)
                 {
                     string allitemFolder = DestinationPath + "\\" + Path.GetFileNameWithoutExtension(Root.Text);
                     Directory.CreateDirectory(allitemFolder);
@@ -274,15 +271,15 @@ namespace PrineRex
         private void ExportContacts(TreeNode Node, string path)
         {
             int folderitemscount = 0;
-            NSFInfo serachinfo = (NSFInfo)Node.Tag;
-            string folderName = serachinfo.Title;
+            NSFInfo nodeInfo = (NSFInfo)Node.Tag;
+            string folderName = nodeInfo.Title;
             string folderPath = path + "/" + folderName + "/";
             if (!Directory.Exists(folderPath))
                 Directory.CreateDirectory(folderPath);
             if (!folderName.Equals("Folders") && !folderName.Equals("To do's") && Node.Tag != null)
             {
 
-                NotesDatabase db = Session.GetDatabase("", serachinfo.File, false);
+                NotesDatabase db = Session.GetDatabase("", nodeInfo.File, false);
                 NotesView folderInfo = db.GetView(Node.Name);
                 this.Invoke((MethodInvoker)(() =>
             {
@@ -318,7 +315,7 @@ namespace PrineRex
                             if (CreateLogs)
                             {
                                 using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
-                                    logwriter.WriteLine(DateTime.Now + ":: File Path : " + serachinfo.File
+                                    logwriter.WriteLine(DateTime.Now + ":: File Path : " + nodeInfo.File
                                     + ", Folder : " + folderName + ", Message Index : " + folderitemscount.ToString() + ", Error : " + ex.Message);
                             }
                             curdoc = folderInfo.GetNextDocument(curdoc);
@@ -347,14 +344,14 @@ namespace PrineRex
         private void ExportCalendar(TreeNode Node, string path)
         {
             int folderitemscount = 0;
-            NSFInfo serachinfo = (NSFInfo)Node.Tag;
-            string folderName = serachinfo.Title;
+            NSFInfo nodeInfo = (NSFInfo)Node.Tag;
+            string folderName = nodeInfo.Title;
             string folderPath = path + "/" + folderName + "/";
             if (!Directory.Exists(folderPath))
                 Directory.CreateDirectory(folderPath);
             if (!folderName.Equals("Folders") && !folderName.Equals("To do's") && Node.Tag != null)
             {
-                NotesDatabase db = Session.GetDatabase("", serachinfo.File, false);
+                NotesDatabase db = Session.GetDatabase("", nodeInfo.File, false);
                 NotesView folderInfo = db.GetView(Node.Name);
                 this.Invoke((MethodInvoker)(() =>
             {
@@ -376,7 +373,7 @@ namespace PrineRex
                             //
                             if (Demo && folderitemscount >= 20)
                                 break;
-                            calendar = (MapiCalendar)NSF.ToCalendar(curdoc);
+                            calendar = NSF.ToCalendar(curdoc);
                             var subject = calendar.Subject;
                             SaveCalendar(calendar, folderPath, ".msg", subject);
                             this.Invoke((MethodInvoker)(() =>
@@ -392,7 +389,7 @@ namespace PrineRex
                             if (CreateLogs)
                             {
                                 using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
-                                    logwriter.WriteLine(DateTime.Now + ":: File Path : " + serachinfo.File
+                                    logwriter.WriteLine(DateTime.Now + ":: File Path : " + nodeInfo.File
                                     + ", Folder : " + folderName + ", Message Subject: " + calendar.Subject +
                                ", Message Index : " + folderitemscount.ToString() + ", Error : " + ex.Message);
                             }
@@ -427,8 +424,8 @@ namespace PrineRex
             int folderitemscount = 0;
             int failedcount = 0;
 
-            NSFInfo serachinfo = (NSFInfo)Node.Tag;
-            string folderName = serachinfo.Title;
+            NSFInfo nodeInfo = (NSFInfo)Node.Tag;
+            string folderName = nodeInfo.Title;
             if (folderInfo != null && !(ExcludeAll && folderName == "All"))
             {
                 if (CreateLogs)
@@ -470,21 +467,21 @@ namespace PrineRex
                             if (Demo && folderitemscount >= 20)
                                 break;
 
-                            if (serachinfo.File.Contains("names"))
+                            if (nodeInfo.File.Contains("names"))
                             {
                                 message = NSF.ToMapiContact(curdoc);
 
                             }
                             else if (Node.Text.Contains("Calendar"))
                             {
-                                calendar = (MapiCalendar)NSF.ToCalendar(curdoc);
+                                calendar = NSF.ToCalendar(curdoc);
 
 
                             }
-                            else if (serachinfo.File.Contains("notebook"))
+                            else if (nodeInfo.File.Contains("notebook"))
                             {
 
-                                message = (MapiMessage)NSF.ToMapiNote(curdoc);
+                                message = NSF.ToMapiNote(curdoc);
                             }
                             else if (Node.Name.Contains("To do's"))
                             {
@@ -499,9 +496,9 @@ namespace PrineRex
                                 subject = "(no subject)";
                             else
                             {
-                                for (int index = 0; index < ic.Length; index++)
+                                for (int index = 0; index < invalidFileNameChars.Length; index++)
                                 {
-                                    subject = subject.Replace(ic[index], '-');
+                                    subject = subject.Replace(invalidFileNameChars[index], '-');
                                 }
                             }
                             subject = subject.Length > 25 ? subject.Substring(0, 25) : subject;
@@ -534,7 +531,7 @@ namespace PrineRex
                                         continue;
                                     }
                                 }
-                                switch (NammingConvention)
+                                switch (NamingConvention)
                                 {
                                     //
                                     // Subject
@@ -597,7 +594,7 @@ namespace PrineRex
                             if (CreateLogs)
                             {
                                 using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
-                                    logwriter.WriteLine(DateTime.Now.ToString() + ":: File Path : " + serachinfo.File + ", Folder : "
+                                    logwriter.WriteLine(DateTime.Now.ToString() + ":: File Path : " + nodeInfo.File + ", Folder : "
                                         + folderName + ", Message Subject: " + message.Subject + ", Message Index : " + folderitemscount.ToString() + ", Error : " + ex.Message);
                             }
                             curdoc = folderInfo.GetNextDocument(curdoc);
@@ -614,7 +611,7 @@ namespace PrineRex
             if (CreateLogs)
             {
                 using (StreamWriter logwriter = new StreamWriter(LogFilePath, true))
-                    logwriter.WriteLine(DateTime.Now.ToString() + ":: File Path : " + serachinfo.File + ", Folder : "
+                    logwriter.WriteLine(DateTime.Now.ToString() + ":: File Path : " + nodeInfo.File + ", Folder : "
                         + folderName + ", Items: Exported Successfuly = " + folderitemscount.ToString() + ", Failed = " + failedcount.ToString());
             }
         }
@@ -630,8 +627,8 @@ namespace PrineRex
         }
         private void ExportMsg(TreeNode Node, string path)
         {
-            NSFInfo serachinfo = (NSFInfo)Node.Tag;
-            folderName = serachinfo.Title;
+            NSFInfo nodeInfo = (NSFInfo)Node.Tag;
+            folderName = nodeInfo.Title;
             if (Node.Checked && !(ExcludeAll && folderName == "All"))
             {
                 string newpath = path + "/" + folderName;
@@ -644,7 +641,7 @@ namespace PrineRex
 
                 if (folderId != null && folderId != "")
                 {
-                    NSFDatabase = Session.GetDatabase("", serachinfo.File, false);
+                    NSFDatabase = Session.GetDatabase("", nodeInfo.File, false);
                     ExportFolder(NSFDatabase.GetView(folderId), Node, "msg", newpath);
                     if (Node.Nodes.Count > 0)
                         foreach (TreeNode childNode in Node.Nodes)
@@ -672,8 +669,8 @@ namespace PrineRex
         }
         private void ExportEml(TreeNode Node, string path)
         {
-            NSFInfo serachinfo = (NSFInfo)Node.Tag;
-            folderName = serachinfo.Title;
+            NSFInfo nodeInfo = (NSFInfo)Node.Tag;
+            folderName = nodeInfo.Title;
             if (Node.Checked && !(ExcludeAll && folderName == "All"))
             {
                 string newpath = path + "/" + folderName;
@@ -686,7 +683,7 @@ namespace PrineRex
 
                 if (folderId != null && folderId != "")
                 {
-                    NSFDatabase = Session.GetDatabase("", serachinfo.File, false);
+                    NSFDatabase = Session.GetDatabase("", nodeInfo.File, false);
                     ExportFolder(NSFDatabase.GetView(folderId), Node, "eml", newpath);
                     if (Node.Nodes.Count > 0)
                         foreach (TreeNode childNode in Node.Nodes)
@@ -714,8 +711,8 @@ namespace PrineRex
         }
         private void ExportRtf(TreeNode Node, string path)
         {
-            NSFInfo serachinfo = (NSFInfo)Node.Tag;
-            folderName = serachinfo.Title;
+            NSFInfo nodeInfo = (NSFInfo)Node.Tag;
+            folderName = nodeInfo.Title;
             if (Node.Checked && !(ExcludeAll && folderName == "All"))
             {
                 string newpath = path + "/" + folderName;
@@ -728,7 +725,7 @@ namespace PrineRex
 
                 if (folderId != null && folderId != "")
                 {
-                    NSFDatabase = Session.GetDatabase("", serachinfo.File, false);
+                    NSFDatabase = Session.GetDatabase("", nodeInfo.File, false);
                     ExportFolder(NSFDatabase.GetView(folderId), Node, "rtf", newpath);
                     if (Node.Nodes.Count > 0)
                         foreach (TreeNode childNode in Node.Nodes)
@@ -756,8 +753,8 @@ namespace PrineRex
         }
         private void ExportMhtml(TreeNode Node, string path)
         {
-            NSFInfo serachinfo = (NSFInfo)Node.Tag;
-            folderName = serachinfo.Title;
+            NSFInfo nodeInfo = (NSFInfo)Node.Tag;
+            folderName = nodeInfo.Title;
             if (Node.Checked && !(ExcludeAll && folderName == "All"))
             {
                 string newpath = path + "/" + folderName;
@@ -770,7 +767,7 @@ namespace PrineRex
 
                 if (folderId != null && folderId != "")
                 {
-                    NSFDatabase = Session.GetDatabase("", serachinfo.File, false);
+                    NSFDatabase = Session.GetDatabase("", nodeInfo.File, false);
                     ExportFolder(NSFDatabase.GetView(folderId), Node, "mhtml", newpath);
                     if (Node.Nodes.Count > 0)
                         foreach (TreeNode childNode in Node.Nodes)
@@ -811,9 +808,9 @@ namespace PrineRex
                 case "mhtml":
                     Msg.Save(AppendFileNumberIfExists(path + ".mhtml", ".mhtml"), Aspose.Email.SaveOptions.DefaultMhtml); break;
                 case "rtf":
-                    StreamWriter strw = new StreamWriter(new FileStream(AppendFileNumberIfExists(path + ".rtf", ".rtf"), FileMode.Create));
-                    strw.Write(Msg.Body);
-                    strw.Close();
+                    StreamWriter rtfWriter = new StreamWriter(new FileStream(AppendFileNumberIfExists(path + ".rtf", ".rtf"), FileMode.Create));
+                    rtfWriter.Write(Msg.Body);
+                    rtfWriter.Close();
                     break;
                 default:
                     Msg.Save(AppendFileNumberIfExists(path + ".eml", ".eml"), Aspose.Email.SaveOptions.DefaultEml); break;
@@ -833,9 +830,9 @@ namespace PrineRex
                 case "mhtml":
                     Msg.Save(AppendFileNumberIfExists(path + ".mhtml", ".mhtml"), Aspose.Email.SaveOptions.DefaultMhtml); break;
                 case "rtf":
-                    StreamWriter strw = new StreamWriter(new FileStream(AppendFileNumberIfExists(path + ".rtf", ".rtf"), FileMode.Create));
-                    strw.Write(Msg.Body);
-                    strw.Close();
+                    StreamWriter rtfWriter = new StreamWriter(new FileStream(AppendFileNumberIfExists(path + ".rtf", ".rtf"), FileMode.Create));
+                    rtfWriter.Write(Msg.Body);
+                    rtfWriter.Close();
                     break;
                 default:
                     Msg.Save(AppendFileNumberIfExists(path + ".msg", ".msg"), Aspose.Email.SaveOptions.DefaultMsg); break;
@@ -854,9 +851,9 @@ namespace PrineRex
                 subj = "(no subject)";
             else
             {
-                for (int index = 0; index < ic.Length; index++)
+                for (int index = 0; index < invalidFileNameChars.Length; index++)
                 {
-                    subj = subj.Replace(ic[index], '-');
+                    subj = subj.Replace(invalidFileNameChars[index], '-');
                 }
             }
 
@@ -919,14 +916,14 @@ namespace PrineRex
         {
             if (folderInfo.HasSubFolders)
             {
-                foreach (FolderInfo subolder in folderInfo.GetSubFolders())
+                foreach (FolderInfo subFolder in folderInfo.GetSubFolders())
                 {
-                    if (subolder.DisplayName == folderName)
+                    if (subFolder.DisplayName == folderName)
                     {
-                        Folder = subolder;
+                        Folder = subFolder;
                     }
                     else
-                        SearchFolder(subolder);
+                        SearchFolder(subFolder);
                 }
             }
         }

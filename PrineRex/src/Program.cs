@@ -9,7 +9,8 @@ using Domino;
 namespace PrineRex
 {
     /// <summary>
-    /// The start, in place of the main window that is not in the first commit:
+    /// The start: builds the tree of databases and views that the export window walks, from
+    /// the command line:
     /// PrineRex.exe &lt;all|selected|contacts|calendars&gt; &lt;msg|eml|rtf|mhtml&gt; &lt;naming convention&gt;
     /// &lt;destination folder&gt; &lt;database&gt;... [--folders NAME,...] [--from yyyy-MM-dd --to yyyy-MM-dd]
     /// [--exclude-all] [--logs]

@@ -232,12 +232,12 @@ namespace NordeLix
                 if (msgFormat.Contains("rendition-list"))
                 {
                 	string imageNode = string.Empty;
-                	foreach (XmlNode CGNode in xmlDoc.GetElementsByTagName("customdata"))
+                	foreach (XmlNode customData in xmlDoc.GetElementsByTagName("customdata"))
                 	{
                 		// A customdata element with no name attribute is not a Body one.
-                		if (CGNode.Attributes.GetNamedItem("name") != null && CGNode.Attributes.GetNamedItem("name").InnerText == "Body")
+                		if (customData.Attributes.GetNamedItem("name") != null && customData.Attributes.GetNamedItem("name").InnerText == "Body")
                 		{
-                			imageNode += RemoveXmlns(CGNode.FirstChild.InnerXml + "<richtext/>");
+                			imageNode += RemoveXmlns(customData.FirstChild.InnerXml + "<richtext/>");
                 		}
                 	}
                 	// lstResource is overwritten here, so images that were already linked above

@@ -100,21 +100,21 @@ namespace NordeLix
             // Row loop. The try is inside the loop, so an exception while building one row stops
             // only that row. Markup already appended for the row stays in html, and the loop goes
             // on to the next child.
-            foreach (XmlNode CHILD in trnodes)
+            foreach (XmlNode row in trnodes)
             {
                 try
                 {
-                    if (CHILD.Name == "tablecell")
+                    if (row.Name == "tablecell")
                     {
                         // The style values are reset for every row, so one cell's colours never
                         // carry into the next row.
                         color = string.Empty;
                         BorderColor = string.Empty;
                         Style = string.Empty;
-                        color = CHILD.Attributes.GetNamedItem("bgcolor") != null ? CHILD.Attributes.GetNamedItem("bgcolor").Value : string.Empty;
+                        color = row.Attributes.GetNamedItem("bgcolor") != null ? row.Attributes.GetNamedItem("bgcolor").Value : string.Empty;
                         // Falls back to bordercolor, which is never assigned and so is always
                         // empty. In that case no border-color rule is written.
-                        BorderColor = CHILD.Attributes.GetNamedItem("BORDERCOLOR") != null ? ((CHILD.Attributes.GetNamedItem("BORDERCOLOR").Value == "FFFFFF") ? "#FFFFFF" : CHILD.Attributes.GetNamedItem("BORDERCOLOR").Value) : bordercolor;
+                        BorderColor = row.Attributes.GetNamedItem("BORDERCOLOR") != null ? ((row.Attributes.GetNamedItem("BORDERCOLOR").Value == "FFFFFF") ? "#FFFFFF" : row.Attributes.GetNamedItem("BORDERCOLOR").Value) : bordercolor;
                         // The colour is read as hex, so a value such as "00FF00" is kept. A value of
                         // "0" or "1" is skipped, so only values above 1 produce a background
                         // colour.
@@ -129,7 +129,7 @@ namespace NordeLix
                         // The style is built from the tablecell attributes and is put on the tr
                         // element.
                         html = html + "<tr style = '" + Style + "'>";
-                        XmlNodeList data = CHILD.ChildNodes;
+                        XmlNodeList data = row.ChildNodes;
 
                         // The column values are reset again for each child, so the row-level style
                         // never leaks into a td.
@@ -139,21 +139,21 @@ namespace NordeLix
                             BorderColor = string.Empty;
                             size = string.Empty;
                             Style = string.Empty;
-                            XmlNode Child = data[i];
+                            XmlNode cell = data[i];
                             // Only "body" children become td cells, and any other child of a
                             // tablecell is ignored.
-                            if (Child.Name == "body")
+                            if (cell.Name == "body")
                             {
-                                if (Child.Attributes.GetNamedItem("align") != null)
+                                if (cell.Attributes.GetNamedItem("align") != null)
                                 {
-                                    XmlNode al = Child.Attributes.GetNamedItem("align");
+                                    XmlNode al = cell.Attributes.GetNamedItem("align");
                                     string align = al.Value;
                                 }
                                 // A missing width is written as "0".
-                                string width = Child.Attributes.GetNamedItem("width") != null ? Child.Attributes.GetNamedItem("width").Value : "0";
-                                color = Child.Attributes.GetNamedItem("bgcolor") != null ? Child.Attributes.GetNamedItem("bgcolor").Value : string.Empty;
-                                size = Child.Attributes.GetNamedItem("size") != null ? Child.Attributes.GetNamedItem("size").Value : string.Empty;
-                                BorderColor = Child.Attributes.GetNamedItem("BORDERCOLOR") != null ? (Child.Attributes.GetNamedItem("BORDERCOLOR").Value == "FFFFFF" ? "#FFFFFF" : Child.Attributes.GetNamedItem("BORDERCOLOR").Value) : bordercolor;
+                                string width = cell.Attributes.GetNamedItem("width") != null ? cell.Attributes.GetNamedItem("width").Value : "0";
+                                color = cell.Attributes.GetNamedItem("bgcolor") != null ? cell.Attributes.GetNamedItem("bgcolor").Value : string.Empty;
+                                size = cell.Attributes.GetNamedItem("size") != null ? cell.Attributes.GetNamedItem("size").Value : string.Empty;
+                                BorderColor = cell.Attributes.GetNamedItem("BORDERCOLOR") != null ? (cell.Attributes.GetNamedItem("BORDERCOLOR").Value == "FFFFFF" ? "#FFFFFF" : cell.Attributes.GetNamedItem("BORDERCOLOR").Value) : bordercolor;
                                 Style = Style + "width:" + width + ";";
                                 if (BorderColor != string.Empty)
                                 {
@@ -175,7 +175,7 @@ namespace NordeLix
                                 html = html + "<td style='" + Style + "'>";
                                 // The cell content is converted recursively, so a nested table
                                 // inside a cell goes back through the table path.
-                                html = html + HtmlFromRichText(Child);
+                                html = html + HtmlFromRichText(cell);
                                 html += "</td>";
                             }
                         }

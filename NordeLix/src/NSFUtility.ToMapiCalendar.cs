@@ -221,11 +221,11 @@ namespace NordeLix
             }
             // The calendar is saved as MSG and reloaded as a MapiMessage so the sender address can
             // be set on the result.
-            MemoryStream meta = new MemoryStream();
-            mapiCalendar.Save(meta, AppointmentSaveFormat.Msg);
-            meta.Position = 0;
+            MemoryStream msgStream = new MemoryStream();
+            mapiCalendar.Save(msgStream, AppointmentSaveFormat.Msg);
+            msgStream.Position = 0;
             MapiMessage mOut;
-            mOut = MapiMessage.FromStream(meta);
+            mOut = MapiMessage.FromStream(msgStream);
             mOut.SenderEmailAddress = email;
             return mOut;
 		}

@@ -280,17 +280,17 @@ namespace PrineRex
             {
 
                 NotesDatabase db = Session.GetDatabase("", nodeInfo.File, false);
-                NotesView folderInfo = db.GetView(Node.Name);
+                NotesView view = db.GetView(Node.Name);
                 this.Invoke((MethodInvoker)(() =>
             {
-                ProgressExport.Maximum = Demo && (folderInfo.EntryCount > 20) ? 20 : folderInfo.EntryCount;
+                ProgressExport.Maximum = Demo && (view.EntryCount > 20) ? 20 : view.EntryCount;
                 ProgressExport.Value = 0;
                 labelProgress.Text = "[ Exporting Items Inside : " + folderName + " ]";
             }));
                 #region
-                if (folderInfo.EntryCount > 0)
+                if (view.EntryCount > 0)
                 {
-                    NotesDocument curdoc = folderInfo.GetFirstDocument();
+                    NotesDocument curdoc = view.GetFirstDocument();
                     while (curdoc != null)
                     {
                         try
@@ -308,7 +308,7 @@ namespace PrineRex
                                     ProgressExport.Value++;
                             }));
                             folderitemscount++;
-                            curdoc = folderInfo.GetNextDocument(curdoc);
+                            curdoc = view.GetNextDocument(curdoc);
                         }
                         catch (Exception ex)
                         {
@@ -318,7 +318,7 @@ namespace PrineRex
                                     logwriter.WriteLine(DateTime.Now + ":: File Path : " + nodeInfo.File
                                     + ", Folder : " + folderName + ", Message Index : " + folderitemscount.ToString() + ", Error : " + ex.Message);
                             }
-                            curdoc = folderInfo.GetNextDocument(curdoc);
+                            curdoc = view.GetNextDocument(curdoc);
                         }
                     }
                     folderitemscount = 0;
@@ -352,18 +352,18 @@ namespace PrineRex
             if (!folderName.Equals("Folders") && !folderName.Equals("To do's") && Node.Tag != null)
             {
                 NotesDatabase db = Session.GetDatabase("", nodeInfo.File, false);
-                NotesView folderInfo = db.GetView(Node.Name);
+                NotesView view = db.GetView(Node.Name);
                 this.Invoke((MethodInvoker)(() =>
             {
-                ProgressExport.Maximum = Demo && (folderInfo.EntryCount > 20) ? 20 : folderInfo.EntryCount;
+                ProgressExport.Maximum = Demo && (view.EntryCount > 20) ? 20 : view.EntryCount;
                 ProgressExport.Value = 0;
                 labelProgress.Text = "[ Exporting Items Inside : " + folderName + " ]";
             }));
                 #region
-                if (folderInfo.EntryCount > 0)
+                if (view.EntryCount > 0)
                 {
                     MapiCalendar calendar = new MapiCalendar();
-                    NotesDocument curdoc = folderInfo.GetFirstDocument();
+                    NotesDocument curdoc = view.GetFirstDocument();
                     while (curdoc != null)
                     {
                         try
@@ -382,7 +382,7 @@ namespace PrineRex
                                     ProgressExport.Value++;
                             }));
                             folderitemscount++;
-                            curdoc = folderInfo.GetNextDocument(curdoc);
+                            curdoc = view.GetNextDocument(curdoc);
                         }
                         catch (Exception ex)
                         {
@@ -393,7 +393,7 @@ namespace PrineRex
                                     + ", Folder : " + folderName + ", Message Subject: " + calendar.Subject +
                                ", Message Index : " + folderitemscount.ToString() + ", Error : " + ex.Message);
                             }
-                            curdoc = folderInfo.GetNextDocument(curdoc);
+                            curdoc = view.GetNextDocument(curdoc);
                         }
                     }
                     folderitemscount = 0;
@@ -417,7 +417,7 @@ namespace PrineRex
                 }
             }
         }
-        private void ExportFolder(NotesView folderInfo, TreeNode Node, string format, string path)
+        private void ExportFolder(NotesView view, TreeNode Node, string format, string path)
         {
 
 
@@ -426,7 +426,7 @@ namespace PrineRex
 
             NSFInfo nodeInfo = (NSFInfo)Node.Tag;
             string folderName = nodeInfo.Title;
-            if (folderInfo != null && !(ExcludeAll && folderName == "All"))
+            if (view != null && !(ExcludeAll && folderName == "All"))
             {
                 if (CreateLogs)
                 {
@@ -434,13 +434,13 @@ namespace PrineRex
                         logwriter.WriteLine(DateTime.Now.ToString() + "::[ Creating Folder : " + folderName + " ]");
                 }
                 Directory.CreateDirectory(path);
-                if (folderInfo.EntryCount > 0)
+                if (view.EntryCount > 0)
                 {
                     try
                     {
                         this.Invoke((MethodInvoker)(() =>
                     {
-                        ProgressExport.Maximum = Demo && (folderInfo.EntryCount > 20) ? 20 : folderInfo.EntryCount;
+                        ProgressExport.Maximum = Demo && (view.EntryCount > 20) ? 20 : view.EntryCount;
                         ProgressExport.Value = 0;
                         labelProgress.Text = "[ Exporting Items Inside : " + folderName + " ]";
                     }));
@@ -456,7 +456,7 @@ namespace PrineRex
                     }
                     MapiCalendar calendar = new MapiCalendar();
                     MapiMessage message = new MapiMessage();
-                    NotesDocument curdoc = folderInfo.GetFirstDocument();
+                    NotesDocument curdoc = view.GetFirstDocument();
                     while (curdoc != null)
                     {
                         try
@@ -491,7 +491,7 @@ namespace PrineRex
                             {
                                 message = NSF.ToMapiMessage(curdoc);
                             }
-                            var subject = folderInfo.IsCalendar ? calendar.Subject : message.Subject;
+                            var subject = view.IsCalendar ? calendar.Subject : message.Subject;
                             if (subject == "" || subject == null)
                                 subject = "(no subject)";
                             else
@@ -506,7 +506,7 @@ namespace PrineRex
                             {
                                 labelProgress.Text = "[ Exporting : " + folderName + " / " + subject + " ]";
                             }));
-                            if (folderInfo.IsCalendar)
+                            if (view.IsCalendar)
                             {
                                 if (DateFilter)
                                 {
@@ -514,7 +514,7 @@ namespace PrineRex
                                         SaveCalendar(calendar, path + "/", "." + format, subject);
                                     else
                                     {
-                                        curdoc = folderInfo.GetNextDocument(curdoc);
+                                        curdoc = view.GetNextDocument(curdoc);
                                         continue;
                                     }
                                 }
@@ -527,7 +527,7 @@ namespace PrineRex
                                 {
                                     if (!(message.DeliveryTime.Date >= DateFrom.Date && message.DeliveryTime.Date <= DateTo.Date))
                                     {
-                                        curdoc = folderInfo.GetNextDocument(curdoc);
+                                        curdoc = view.GetNextDocument(curdoc);
                                         continue;
                                     }
                                 }
@@ -585,7 +585,7 @@ namespace PrineRex
                                     ProgressExport.Value++;
                             }));
                             folderitemscount++;
-                            curdoc = folderInfo.GetNextDocument(curdoc);
+                            curdoc = view.GetNextDocument(curdoc);
                         }
                         catch (Exception ex)
                         {
@@ -597,7 +597,7 @@ namespace PrineRex
                                     logwriter.WriteLine(DateTime.Now.ToString() + ":: File Path : " + nodeInfo.File + ", Folder : "
                                         + folderName + ", Message Subject: " + message.Subject + ", Message Index : " + folderitemscount.ToString() + ", Error : " + ex.Message);
                             }
-                            curdoc = folderInfo.GetNextDocument(curdoc);
+                            curdoc = view.GetNextDocument(curdoc);
                         }
                     }
                     CalendarIdTable.Clear();

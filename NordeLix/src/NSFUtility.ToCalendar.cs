@@ -54,7 +54,8 @@ namespace NordeLix
             mapicalendar.SetMessageFlags(MapiMessageFlags.MSGFLAG_EVERREAD);
             // A start date still at its default means the direct text read above failed or was
             // empty. The dates are then taken from the item's value list, and for repeating
-            // entries the shared calendarOccurrences counter picks which occurrence this document gets.
+            // entries the shared calendarOccurrences counter picks which occurrence this document
+            // gets.
             if (mapicalendar.StartDate == default(DateTime))
             {
                 // A date that does not convert leaves StartDate and EndDate where they are.
